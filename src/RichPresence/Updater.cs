@@ -1,0 +1,33 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace RichPresence
+{
+    /// <summary>
+    /// Per-scene hook that reports the post-game status to the persistent StatusManagement when the
+    /// scene starts.
+    /// </summary>
+    public class Updater : MonoBehaviour
+    {
+
+        public string Level;
+        private StatusManagement Discord;
+        public bool Intro;
+        
+        private void Start()
+        {
+            Discord = FindObjectOfType<StatusManagement>();
+            if (!Discord)
+            {
+                // With no manager present, for example after a failed Discord init, this component
+                // removes itself and sends nothing.
+                Destroy(this);
+            }
+            
+            if (Discord)
+            {
+                Discord.PostGame(Level, "In the intro scene");
+            }
+        }
+    }
+}
