@@ -71,9 +71,9 @@ namespace AudioManagement
             {
                 _musicManagement.generalVolume = newValue;
 
-                // The music level uses the general volume from before this change, e.g. previous 1
+                // The music level is the new general volume times the music slider, e.g. general 1
                 // and music slider 0.5 give 0.5.
-                float newVol = previousValue * musicVolumeSlider.value;
+                float newVol = newValue * musicVolumeSlider.value;
                 
                 _musicManagement.track.volume = newVol;
                 // maxVolume is kept equal so later fades ramp to the level the sliders set.

@@ -5,7 +5,6 @@ using Objects;
 using Photon.Pun;
 using Photon.Realtime;
 using RichPresence;
-using Ricimi;
 using RoomManagement;
 using TMPro;
 using UnityEngine;
@@ -103,6 +102,12 @@ namespace GameManagement
         [Header("Discord Settings")] public StatusManagement discord;
         public string levelName;
 
+        /// <summary>
+        /// Online, each client spawns this player for itself at the start, at the prefab's position.
+        /// </summary>
+        [Header("Player Settings")] [SerializeField]
+        private GameObject playerPrefab;
+
         #region Init
 
         private void Awake()
@@ -129,6 +134,9 @@ namespace GameManagement
                 PhotonPeer.RegisterType(typeof(MyCustomSerialization), 77, MyCustomSerialization.Serialize,
                     MyCustomSerialization.Deserialize);
             }
+
+            if (_isInServer && playerPrefab)
+                PhotonNetwork.Instantiate(playerPrefab.name, playerPrefab.transform.position, Quaternion.identity);
 
             //attribution des orders possibles
             _possibleOrderList = _orderManager.possibleOrders;
@@ -481,13 +489,14 @@ namespace GameManagement
                 if (_rushPlayed)
                 {
                     // Once AddSeconds lifts the time back above the rush window, offline play
-                    // returns to the classic track and re-arms the transition.
+                    // returns to the classic track once and re-arms the transition and the rush.
                     if (minutes > 0 || ((minutes == 0) && (seconds > rushTimeSeconds)))
                     {
                         if (!_isInServer)
                         {
                             NextToClassic();
                             _transitionMade = false;
+                            _rushPlayed = false;
                             if (discord)
                             {
                                 discord.InGame(false, levelName, (minutes * 60) + seconds);

@@ -8,6 +8,17 @@ namespace Objects {
     public class FoodProperties : ScriptableObject
     {
         /// <summary>
+        /// Health values with a meaning of their own.
+        /// </summary>
+        public static class Healths
+        {
+            /// <summary>
+            /// Burnt food, which sets its surface on fire.
+            /// </summary>
+            public const float Broken = -2;
+        }
+
+        /// <summary>
         /// Singleplayer and networked play take different prefab fields for the model and the
         /// cocktail.
         /// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Photon.Pun;
+using Server;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Random = System.Random;

@@ -249,7 +249,7 @@ namespace Objects
         /// on every receiver, or Find returns null and this throws.
         /// </summary>
         [PunRPC]
-        private void RPC_ChangeParentOverNetwork(int viewID, bool isFoodObject)
+        public void RPC_ChangeParentOverNetwork(int viewID, bool isFoodObject)
         {
             // Looks the view ID up on the receiving client and hands the real object to the local
             // method.

@@ -244,7 +244,7 @@ namespace PlayerManagement
                     }
                     else
                     {
-                        _closestObj.GetComponent<RoomManagement.ClientScript>().ChangeState(gameObject);
+                        _closestObj.GetComponent<RoomManagement.ClientScript>().ChangeState(gameObject, null);
                     }
                     return;
                 }
@@ -569,9 +569,9 @@ namespace PlayerManagement
                     }
                     //3
                     if (!surface.CanDropOnSurface(objHeld)) return;
-                    GameObject temp = objHeld;
+                    GameObject temp2 = objHeld;
                     RemoveLinks();
-                    surface.DropOnSurface(temp);
+                    surface.DropOnSurface(temp2);
                     return;//laisser le return
                 }
                 //4

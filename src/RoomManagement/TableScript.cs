@@ -37,15 +37,16 @@ namespace RoomManagement
 
         private void Update()
         {
-            // Once the pass surfaces stop holding objects, the table counts as cleaned and its
-            // seats are offered again.
+            // Once no pass surface holds an object, the table counts as cleaned and all its seats
+            // are offered again, in their first order.
             if (cleaned) return;
-            var flag = false;
+            var flag = true;
             foreach (var passSurface in passSurfaces)
-                flag = !passSurface.surfaceScript.objHeld;
+                flag &= !passSurface.surfaceScript.objHeld;
             cleaned = flag;
 
             if (!cleaned) return;
+            _availableSeats.Clear();
             foreach (var seat in seats)
                 _availableSeats.Add(seat);
         }
