@@ -28,6 +28,8 @@ namespace Example
         public SnapToSurface[] PlateCounters;
         public TrashScript Trash;
         public FoodProperties Lettuce, Salad, DirtyPlate;
+        /// <summary>The GameManager's timer ("mm:ss") and score ("0000") texts.</summary>
+        public TMP_Text TimerText, ScoreText;
         public GameObject SpawnPoint;
         public GameObject[] QueuePoints;
     }
@@ -88,8 +90,8 @@ namespace Example
 
             var canvas = Node("Canvas", null, Vector3.zero);
             canvas.AddComponent<Canvas>();
-            var timerText = Node("TimerText", canvas.transform, Vector3.zero).AddComponent<TextMeshProUGUI>();
-            var scoreText = Node("ScoreText", canvas.transform, Vector3.zero).AddComponent<TextMeshProUGUI>();
+            k.TimerText = Node("TimerText", canvas.transform, Vector3.zero).AddComponent<TextMeshProUGUI>();
+            k.ScoreText = Node("ScoreText", canvas.transform, Vector3.zero).AddComponent<TextMeshProUGUI>();
             var orderList = Node("OrderList", canvas.transform, Vector3.zero);
 
             var orderDisplay = Engine.Prefab("OrderDisplay");
@@ -117,8 +119,8 @@ namespace Example
             Engine.Set(gm, "levelTimeMinutes", 1);
             Engine.Set(gm, "levelTimeSeconds", 0);
             Engine.Set(gm, "rushTimeSeconds", 10);
-            Engine.Set(gm, "timerText", timerText);
-            Engine.Set(gm, "scoreText", scoreText);
+            Engine.Set(gm, "timerText", k.TimerText);
+            Engine.Set(gm, "scoreText", k.ScoreText);
             Engine.Set(gm, "scoreForValidOrder", 20);
             Engine.Set(gm, "scoreForInvalidOrder", -10);
             Engine.Set(gm, "scoreForBonus", 10);
@@ -212,19 +214,19 @@ namespace Example
         }
 
         /// <summary>A pass surface on the table's near edge, with its order and coke icons.</summary>
-        private static PassSurfaceScript Pass(string name, Transform parent, float x, int tableId)
+        private static PassSurfaceScript Pass(string surfaceName, Transform parent, float x, int tableId)
         {
-            var surface = Node(name, parent, new Vector3(x, 0, -1), "Surface");
+            var surface = Node(surfaceName, parent, new Vector3(x, 0, -1), "Surface");
             surface.AddComponent<BoxCollider>();
             surface.AddComponent<SnapToSurface>();
             var pass = surface.AddComponent<PassSurfaceScript>();
             Engine.Set(pass, "tableId", tableId);
             var display = surface.AddComponent<DisplayOrder>();
-            foreach (var (canvas, image) in new[] { ("_canvas", "order"), ("_canvascoca", "coca") })
+            foreach (var (canvas, image, name) in new[] { ("_canvas", "order", "Order"), ("_canvascoca", "coca", "Coke") })
             {
-                var icon = Node(canvas, surface.transform, new Vector3(0, 1, 0));
+                var icon = Node(name + "Canvas", surface.transform, new Vector3(0, 1, 0));
                 Engine.Set(display, canvas, icon.AddComponent<Canvas>());
-                Engine.Set(display, image, Node(image, icon.transform, Vector3.zero).AddComponent<Image>());
+                Engine.Set(display, image, Node(name + "Icon", icon.transform, Vector3.zero).AddComponent<Image>());
             }
             return pass;
         }
