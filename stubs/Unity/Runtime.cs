@@ -22,43 +22,43 @@ namespace UnityEngine
     /// <summary>Keyboard and axes, as the host pressed them; a press shows from the next frame.</summary>
     public static class Input
     {
-        private static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> Up = new HashSet<KeyCode>();
-        private static readonly List<(KeyCode key, bool press)> Queued = new List<(KeyCode, bool)>();
+        private static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> _up = new HashSet<KeyCode>();
+        private static readonly List<(KeyCode key, bool press)> _queued = new List<(KeyCode, bool)>();
         internal static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
 
-        public static bool GetKey(KeyCode key) => Held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => Up.Contains(key);
+        public static bool GetKey(KeyCode key) => _held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => _up.Contains(key);
         public static float GetAxisRaw(string axisName) => Axes.TryGetValue(axisName, out var value) ? value : 0f;
 
-        internal static void Press(KeyCode key) => Queued.Add((key, true));
-        internal static void Release(KeyCode key) => Queued.Add((key, false));
+        internal static void Press(KeyCode key) => _queued.Add((key, true));
+        internal static void Release(KeyCode key) => _queued.Add((key, false));
 
         /// <summary>Presses and releases queued since the last frame take effect.</summary>
         internal static void BeginFrame()
         {
-            foreach (var (key, press) in Queued)
+            foreach (var (key, press) in _queued)
             {
-                if (press && Held.Add(key)) Down.Add(key);
-                else if (!press && Held.Remove(key)) Up.Add(key);
+                if (press && _held.Add(key)) _down.Add(key);
+                else if (!press && _held.Remove(key)) _up.Add(key);
             }
-            Queued.Clear();
+            _queued.Clear();
         }
 
         internal static void EndFrame()
         {
-            Down.Clear();
-            Up.Clear();
+            _down.Clear();
+            _up.Clear();
         }
 
         internal static void Clear()
         {
-            Held.Clear();
-            Down.Clear();
-            Up.Clear();
-            Queued.Clear();
+            _held.Clear();
+            _down.Clear();
+            _up.Clear();
+            _queued.Clear();
             Axes.Clear();
         }
     }
@@ -98,14 +98,14 @@ namespace UnityEngine
     /// <summary>Assets by name: prefabs made with Engine.Prefab, files of the Resources folder beside the build.</summary>
     public static class Resources
     {
-        private static readonly string[] Extensions = { "", ".csv", ".txt" };
+        private static readonly string[] _extensions = { "", ".csv", ".txt" };
 
         public static T Load<T>(string path) where T : Object
         {
             if (typeof(T).IsAssignableFrom(typeof(GameObject))) return Engine.Prefabs.FirstOrDefault(p => p.name == path) as T;
             if (!typeof(T).IsAssignableFrom(typeof(TextAsset))) return null;
             var root = Path.Combine(AppContext.BaseDirectory, "Resources");
-            foreach (var extension in Extensions)
+            foreach (var extension in _extensions)
             {
                 var file = Path.Combine(root, path + extension);
                 if (File.Exists(file)) return new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file) } as T;

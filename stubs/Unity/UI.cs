@@ -4,10 +4,11 @@
 
 using System;
 using System.Collections.Generic;
+using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    /// <summary>The root a UI is drawn in; disabling it hides its UI.</summary>
+    /// <summary>The root a UI is drawn in; disabled, its UI is hidden (here: only the flag).</summary>
     public sealed class Canvas : Behaviour
     {
     }
@@ -46,8 +47,6 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.UI
 {
-    using UnityEngine.Events;
-
     /// <summary>A drawn UI element with a colour.</summary>
     public class Graphic : MonoBehaviour
     {

@@ -11,7 +11,7 @@ namespace UnityEngine
 
     /// <summary>A 2D vector; src reads it as x/y or by index (0 = x, 1 = y).</summary>
     [Serializable]
-    public struct Vector2 : IEquatable<Vector2>
+    public struct Vector2
     {
         public float x;
         public float y;
@@ -23,18 +23,11 @@ namespace UnityEngine
         }
 
         /// <summary>Component by index: 0 is x, 1 is y.</summary>
-        public float this[int index] => index == 0 ? x : index == 1 ? y : throw new IndexOutOfRangeException("Invalid Vector2 index!");
+        public float this[int index] =>
+            index == 0 ? x : index == 1 ? y : throw new IndexOutOfRangeException("Invalid Vector2 index!");
 
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
 
-        /// <summary>Equal when closer than 1e-5, as Unity compares vectors.</summary>
-        public static bool operator ==(Vector2 a, Vector2 b) => (a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) < 1e-10f;
-        public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
-
-        public bool Equals(Vector2 other) => x.Equals(other.x) && y.Equals(other.y);
-        public override bool Equals(object obj) => obj is Vector2 other && Equals(other);
-        public override int GetHashCode() => HashCode.Combine(x, y);
         public override string ToString() => Values.Format(x, y);
     }
 
