@@ -61,7 +61,8 @@ namespace AudioManagement
 
             float previousValue = _musicManagement.generalVolume;
 
-            _musicManagement.sliderValue = newValue;
+            // sliderValue keeps the music slider's value, so the general volume is not stored there.
+            if (!global) _musicManagement.sliderValue = newValue;
 
             // A music value above the current general volume is stored in sliderValue but does not
             // change the playing volume.

@@ -249,6 +249,7 @@ namespace PlayerManagement
                     return;
                 }
                 PickObject(_closestObj);
+                return;
             }
             else
             {
