@@ -158,16 +158,16 @@ namespace Objects
             }
             else
             {
-                // The foam is expected to be child 0 of this transform. Any other child placed
-                // first would be destroyed instead.
-                Destroy(transform.GetChild(0).gameObject);
+                // The foam is the last child of this transform: MakeFoam adds it after the dirty
+                // plate that sits in the sink.
+                Destroy(transform.GetChild(transform.childCount - 1).gameObject);
             }
         }
 
         [PunRPC]
         private void RPC_UndoFoam()
         {
-            Destroy(transform.GetChild(0).gameObject);
+            Destroy(transform.GetChild(transform.childCount - 1).gameObject);
         }
 
         [PunRPC]

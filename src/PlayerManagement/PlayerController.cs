@@ -902,8 +902,8 @@ namespace PlayerManagement
         #region GAMEPLAY
         private void SwapObjectInHands(GameObject obj)
         {
-            RemoveLinks();
             Destroy(objHeld);
+            RemoveLinks();
 
             GameObject go = Instantiate(obj, Vector3.zero, Quaternion.identity);
             PickObject(go);
@@ -916,9 +916,9 @@ namespace PlayerManagement
             // player as the spawned object, so this relies on NetworkInstantiateSceneObjects
             // parenting it there last.
             if (!PhotonNetwork.IsMasterClient) return;
-            RemoveLinks();
-
             MasterManager.NetworkDestroy(objHeld);
+
+            RemoveLinks();
 
             GameObject objToSpawn = GameManager.Instance.inGameFoodProperties[index].cocktailToSpawn;
             MasterManager.NetworkInstantiateSceneObjects(_photonView.ViewID, objToSpawn, Vector3.zero, Quaternion.identity);
