@@ -102,7 +102,7 @@ namespace Tests
         [InlineData(true)]
         public void Job10_PlayerControls_MoveBoostPickDropUseThrow(bool online)
         {
-            if (online) Kit.Online();
+            if (online) JoinAsMaster();
             var k = Kit.Kitchen(k =>
             {
                 NoGuests(k);
@@ -173,7 +173,7 @@ namespace Tests
         [InlineData(true)]
         public void Job11_Food_DispenserRestocksStoveCooksUntilBurntFoodSetsFire(bool online)
         {
-            if (online) Kit.Online();
+            if (online) JoinAsMaster();
             var burnt = Props("Burnt", 0, FoodProperties.Healths.Broken);
             var k = Kit.Kitchen(k =>
             {
@@ -243,7 +243,7 @@ namespace Tests
         [InlineData(true)]
         public void Job12_Fire_BlocksSpreadsAndDiesAfter50ExtinguisherHits(bool online)
         {
-            if (online) Kit.Online();
+            if (online) JoinAsMaster();
             var k = Kit.Kitchen(k =>
             {
                 NoGuests(k);
@@ -294,7 +294,7 @@ namespace Tests
         [InlineData(true)]
         public void Job14_SinkAndTrash_WashGivesCleanPlatesTrashDestroysDirtyGlassComesBackEmpty(bool online)
         {
-            if (online) Kit.Online();
+            if (online) JoinAsMaster();
             var k = Kit.Kitchen(k =>
             {
                 NoGuests(k);
@@ -385,7 +385,7 @@ namespace Tests
         [InlineData(true)]
         public void Job15_Cocktail_GlassOnMatchingIngredientBecomesTheCocktail(bool online)
         {
-            if (online) Kit.Online();
+            if (online) JoinAsMaster();
             var mint = Props("Mojito", 13);
             mint.cocktailToSpawn = mint.cocktailToSpawnSingleplayer = Kit.Carried(Engine.Prefab("Mojito cocktail"));
             mint.cocktailToSpawn.AddComponent<PhotonView>();
@@ -428,16 +428,6 @@ namespace Tests
             var k = KitchenLevel.Build(configure);
             Engine.Step();
             return k;
-        }
-
-        /// <summary>Connects and creates a room, as its master client.</summary>
-        public static void Online()
-        {
-            PhotonNetwork.ConnectUsingSettings();
-            Engine.Step();
-            PhotonNetwork.JoinOrCreateRoom("Kitchen", new RoomOptions { MaxPlayers = 4 }, null);
-            Engine.Step();
-            Assert.True(PhotonNetwork.IsMasterClient);
         }
 
         /// <summary>Puts the player in front of the counter at x (row z = -2), facing it.</summary>

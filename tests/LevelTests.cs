@@ -57,7 +57,7 @@ namespace Tests
         [InlineData(true)]
         public void Job8_LevelRound_CountsDownScoresAndEnds(bool online)
         {
-            if (online) Kit.Online();
+            if (online) JoinAsMaster();
             var (k, music) = Round(12, online);
             var gm = k.GameManager;
             Assert.Equal(online, gm._isInServer);
@@ -159,7 +159,7 @@ namespace Tests
         [InlineData(true)]
         public void Job9_Guests_QueueFollowSeatOrderEatLeaveAndComeAgainOnceCleaned(bool online)
         {
-            if (online) Kit.Online();
+            if (online) JoinAsMaster();
             var k = Kit.Kitchen(k =>
             {
                 Engine.Set(k.OrderManager, "maxAmountGroup", 1);
@@ -214,7 +214,7 @@ namespace Tests
         [InlineData(true)]
         public void Job13_Serving_WrongItemScoresInvalidOrderedDishCompletesOrder(bool online)
         {
-            if (online) Kit.Online();
+            if (online) JoinAsMaster();
             var k = Kit.Kitchen(k =>
             {
                 Engine.Set(k.OrderManager, "maxAmountGroup", 1);

@@ -30,7 +30,7 @@ namespace Tests
         [Fact]
         public void Job29_NetworkObjects_PlayerGetsNameColourSkinAndAnimatorAndIsDestroyedThroughTheMaster()
         {
-            OnlineAsMaster(new Hashtable { { "Name", "Ann" }, { "SkinIndex", 1 }, { "ColorIndex", 2 } });
+            JoinAsMaster(new Hashtable { { "Name", "Ann" }, { "SkinIndex", 1 }, { "ColorIndex", 2 } });
             Level();
             Engine.Step(5);
 
@@ -52,7 +52,7 @@ namespace Tests
         [Fact]
         public void Job29_NameSetter_KeepsTheDefaultsForMissingOrOutOfRangeProperties()
         {
-            OnlineAsMaster(new Hashtable { { "SkinIndex", 7 }, { "ColorIndex", -1 } });
+            JoinAsMaster(new Hashtable { { "SkinIndex", 7 }, { "ColorIndex", -1 } });
             Level();
             Engine.Step(5);
 
@@ -65,7 +65,7 @@ namespace Tests
         [Fact]
         public void Job29_NetworkObjects_FoodGoesUnderItsDispenserThenIntoItsWrapper()
         {
-            OnlineAsMaster();
+            JoinAsMaster();
             Level();
             var dispenser = new GameObject("ObjectSpawner");
             var food = Prefab("Food", typeof(FoodObject));
@@ -96,7 +96,7 @@ namespace Tests
         [InlineData(typeof(RatScript), "Table", false)]
         public void Job29_NetworkObjects_GuestsAndRatsParentOnlyUnderTheirSpawner(System.Type script, string parentName, bool parented)
         {
-            OnlineAsMaster();
+            JoinAsMaster();
             var parent = new GameObject(parentName).AddComponent<PhotonView>();
             var prefab = Prefab("Spawned", script, typeof(Animator));
 
@@ -111,7 +111,7 @@ namespace Tests
         [Fact]
         public void Job30_CustomSerialization_IsRegisteredAsType77AndWritesSixBigEndianInts()
         {
-            OnlineAsMaster();
+            JoinAsMaster();
             Level();
             Engine.Step();
 
@@ -131,16 +131,6 @@ namespace Tests
         }
 
         #region Scene
-
-        /// <summary>Connects and creates a room, so that this client is its master.</summary>
-        private static void OnlineAsMaster(Hashtable playerProperties = null)
-        {
-            PhotonNetwork.ConnectUsingSettings();
-            Engine.Step();
-            if (playerProperties != null) PhotonNetwork.SetPlayerCustomProperties(playerProperties);
-            PhotonNetwork.JoinOrCreateRoom("Room", new RoomOptions { MaxPlayers = 2 }, null);
-            Engine.Step();
-        }
 
         /// <summary>An online level: GameManager and OrderManager with a view, the player prefab it spawns, NameSetter, a camera.</summary>
         private void Level()

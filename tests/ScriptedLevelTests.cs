@@ -331,16 +331,6 @@ namespace Tests
             return go;
         }
 
-        /// <summary>Joins a new room of the Photon stand-in as its master, as the lobby does.</summary>
-        protected static void JoinAsMaster()
-        {
-            PhotonNetwork.ConnectUsingSettings();
-            Engine.Step();
-            PhotonNetwork.JoinOrCreateRoom("Room", new RoomOptions { MaxPlayers = 2 }, null);
-            Engine.Step();
-            Assert.True(PhotonNetwork.IsMasterClient);
-        }
-
         /// <summary>A food whose model is a wrapper prefab (Rigidbody, ObjectHandler) on that layer.</summary>
         protected static FoodProperties Food(string name, int layer = 0, float health = 1)
         {

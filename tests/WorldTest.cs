@@ -1,7 +1,11 @@
+using ExitGames.Client.Photon;
 using GameManagement;
 using LocalizationTools;
+using Photon.Pun;
+using Photon.Realtime;
 using RoomManagement;
 using UnityEngine;
+using Xunit;
 
 namespace Tests
 {
@@ -17,6 +21,17 @@ namespace Tests
             LocalisationSystem.language = LocalisationSystem.Language.English;
             GameManager.Instance = null;
             OrderManager.Instance = null;
+        }
+
+        /// <summary>Connects and creates a room, as the lobby does, so that this client is its master.</summary>
+        protected static void JoinAsMaster(Hashtable playerProperties = null)
+        {
+            PhotonNetwork.ConnectUsingSettings();
+            Engine.Step();
+            if (playerProperties != null) PhotonNetwork.SetPlayerCustomProperties(playerProperties);
+            PhotonNetwork.JoinOrCreateRoom("Room", new RoomOptions { MaxPlayers = 4 }, null);
+            Engine.Step();
+            Assert.True(PhotonNetwork.IsMasterClient);
         }
     }
 }

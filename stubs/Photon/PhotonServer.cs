@@ -143,9 +143,6 @@ namespace Photon.Pun
         /// <summary>The server drops the client: OnDisconnected(cause).</summary>
         public static void DropClient(DisconnectCause cause) => Enqueue(() => PhotonNetwork.Drop(cause));
 
-        /// <summary>Gives a scene view an owner (null: a room object again).</summary>
-        public static void SetOwner(PhotonView view, Player owner) => view._ownerActorNr = owner?.ActorNumber ?? 0;
-
         /// <summary>The custom type PhotonPeer.RegisterType registered under that code.</summary>
         public static bool TryGetRegisteredType(byte code, out Type type, out SerializeMethod serialize, out DeserializeMethod deserialize)
         {
