@@ -109,7 +109,7 @@ namespace Tests
         public void Job25_Teacher_LightsUpLooksAndMovementWhileLookingEndsTheLookCostingPointsOnline(bool online)
         {
             if (online) JoinAsMaster();
-            var level = new Level(online);
+            var level = new Level(online, 10);
             var lights = Node("Lights");
             lights.SetActive(false);
             var teacher = Node("Teacher");
