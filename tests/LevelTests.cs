@@ -114,6 +114,21 @@ namespace Tests
         }
 
         [Fact]
+        public void Job8_RemoveOrder_DropsAndScoresEveryExpiredEntry()
+        {
+            var (k, _) = Round(12);
+            var gm = k.GameManager;
+            var live = NewOrder(k, k.Salad, 1, 10);
+            foreach (var order in new[] { live, NewOrder(k, k.Salad, 2, 0), NewOrder(k, k.Salad, 3, 0) })
+                gm.CreateNewOrder(order);
+
+            gm.RemoveOrder();
+            Engine.Run(1);
+            Assert.Same(live, gm.GameObjectOrderList.Single().GetComponent<OrderDisplay>().order);
+            Assert.Equal("-0020", k.ScoreText.text);
+        }
+
+        [Fact]
         public void Slip3_AddSecondsAfterRush_BackToClassicOnceAndRearmsCues()
         {
             var (k, music) = Round(10);
@@ -184,6 +199,8 @@ namespace Tests
             Assert.Equal(k.DirtyPlate, pass.surfaceScript.objHeld.GetComponentInChildren<FoodObject>().foodProperties);
             Assert.True(k.Table.empty);
             Assert.False(k.Table.cleaned);
+            // Not cleaned yet: the next group is led there, does not fit, and waits again.
+            Assert.All(Kit.SeatGroup(k), g => Assert.Equal(0, g.currentState));
 
             Kit.At(k, pass.transform.position - new Vector3(0, 0, 1.2f), pass.transform.position);
             Kit.Press(KeyCode.A);
@@ -235,6 +252,7 @@ namespace Tests
             Kit.Serve(k, pass, k.Salad);
             Assert.All(group, g => Assert.Equal(5, g.currentState));
             Assert.Equal(k.Salad, pass.surfaceScript.objHeld.GetComponentInChildren<FoodObject>().foodProperties);
+            Assert.False(k.Player.objHeld);
             Engine.Run(1);
             Assert.DoesNotContain(k.GameManager.GameObjectOrderList, o => o);
             Assert.Equal("0010", k.ScoreText.text);

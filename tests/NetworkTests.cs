@@ -101,7 +101,7 @@ namespace Tests
             var prefab = Prefab("Spawned", script, typeof(Animator));
 
             MasterManager.NetworkInstantiateSceneObjects(parent.ViewID, prefab, new Vector3(1, 0, 2), Quaternion.identity);
-            var spawned = Object.FindObjectsOfType<PhotonView>().Last();
+            var spawned = Object.FindObjectsOfType<PhotonView>().First();
             Assert.Equal(new object[] { parent.ViewID }, spawned.InstantiationData);
             Assert.Equal(parented ? parent.transform : null, spawned.transform.parent);
             Assert.Equal(new Vector3(1, 0, 2), spawned.transform.position);

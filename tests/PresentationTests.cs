@@ -358,6 +358,7 @@ namespace Tests
         [Fact]
         public void Job22_CameraPoint_PlayerWalkingIn_TweensCameraToThatPoint()
         {
+            JoinAsMaster();
             Engine.BeginBuild();
             var cameras = Make<CameraManagement>("Cameras");
             var points = new GameObject("Points");
@@ -372,6 +373,10 @@ namespace Tests
             Engine.Set(Trigger<CameraPoint>("Point 1", new Vector3(0, 0.5f, 4), Vector3.one, points), "id", 1);
             Box("Crate", new Vector3(0, 0.5f, 4), true);
             var player = Player(new Vector3(0, 0.5f, 0));
+            // Another player's copy: it spawns no camera.
+            var remote = Player(new Vector3(-3, 0.5f, 0));
+            Engine.Set(remote.gameObject.AddComponent<Photon.Pun.PhotonView>(), "_ownerActorNr", 2);
+            Make<NameSetter>("Names");
             Engine.Play();
             Engine.Run(0.5f);
             var cam = player.cam.transform;
@@ -384,6 +389,11 @@ namespace Tests
             Engine.Run(1f);
             Near(views[0].position, cam.position);
             Assert.True(views[0].rotation == cam.rotation);
+
+            remote.transform.position = new Vector3(2, 0.5f, 0);
+            Engine.Run(1f);
+            Assert.Null(remote.cam);
+            Near(views[0].position, cam.position);
             Assert.Empty(Engine.Errors);
         }
 

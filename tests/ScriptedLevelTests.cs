@@ -44,7 +44,7 @@ namespace Tests
             Assert.True(guest.isEating);
             Assert.NotNull(pass.tableOrder);
             Assert.NotSame(first, pass.tableOrder);
-            Assert.Single(level.Gm.GameObjectOrderList);
+            Assert.Same(pass.tableOrder, level.Gm.GameObjectOrderList.Single().GetComponent<OrderDisplay>().order);
             Engine.Step();
             Assert.Equal(2, anim.GetInteger("condStep"));
 
@@ -79,7 +79,7 @@ namespace Tests
             Assert.Equal(salad.spawnDirtyObject, pass.surfaceScript.objHeld.GetComponentInChildren<FoodObject>().foodProperties);
             Engine.Run(0.2f);
             Assert.Equal(salad, pass.tableOrder.food);
-            Assert.Single(level.Gm.GameObjectOrderList);
+            Assert.Same(pass.tableOrder, level.Gm.GameObjectOrderList.Single().GetComponent<OrderDisplay>().order);
             Assert.Empty(Engine.Errors);
         }
 

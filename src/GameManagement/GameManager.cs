@@ -414,7 +414,7 @@ namespace GameManagement
                 if (!(GameObjectOrderList[i].GetComponent<OrderDisplay>().order.currentTimer <= 0)) continue;
                 
                 Destroy(GameObjectOrderList[i]);
-                GameObjectOrderList.RemoveAt(i);
+                GameObjectOrderList.RemoveAt(i--);
                 // Only scores here, because the entry is already removed.
                 CompleteOrder(-1);
             }

@@ -232,10 +232,13 @@ namespace Objects
                 }
 
                 // This returns false even on success, because AssignObjHeld has already placed the
-                // plate and DropOnSurface must not place it again.
+                // plate and DropOnSurface must not place it again; the player who carried it is
+                // released here instead.
                 if (passSurface.PassFood(plate))
                 {
+                    var player = obj.GetComponentInParent<PlayerController>();
                     AssignObjHeld(obj);
+                    if (player) player.RemoveLinks();
                 }
                 return false;
             }

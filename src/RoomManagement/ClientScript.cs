@@ -322,8 +322,8 @@ namespace RoomManagement
                     {
                         var scriptTableScript = collider.GetComponent<TableScript>();
 
-                        // The last empty table in the overlap that fits the whole group wins.
-                        if (scriptTableScript.empty && scriptTableScript.capacity >= relatives.Count)
+                        // The last empty, cleaned table in the overlap that fits the whole group wins.
+                        if (scriptTableScript.empty && scriptTableScript.cleaned && scriptTableScript.capacity >= relatives.Count)
                             _nearestTable = scriptTableScript;
                     }
 

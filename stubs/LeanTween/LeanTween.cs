@@ -36,15 +36,17 @@ public static class LeanTween
 
     #region Calls
 
-    /// <summary>Carries transform.position to <paramref name="to"/> over <paramref name="time"/> seconds.</summary>
+    /// <summary>Carries transform.position to <paramref name="to"/> over <paramref name="time"/> seconds; a missing object makes no tween.</summary>
     public static void move(GameObject gameObject, Vector3 to, float time)
     {
+        if (gameObject == null) return;
         Add(gameObject, false, gameObject.transform.position, to, time);
     }
 
-    /// <summary>Carries transform.eulerAngles to <paramref name="to"/> over <paramref name="time"/> seconds.</summary>
+    /// <summary>Carries transform.eulerAngles to <paramref name="to"/> over <paramref name="time"/> seconds; a missing object makes no tween.</summary>
     public static void rotate(GameObject gameObject, Vector3 to, float time)
     {
+        if (gameObject == null) return;
         Add(gameObject, true, gameObject.transform.eulerAngles, to, time);
     }
 

@@ -14,6 +14,9 @@ namespace UnityEngine
         internal bool _destroyed;
         internal bool _destroyPending;
 
+        /// <summary>As Unity numbers objects: positive in load order while a scene is built, negative and falling for run-time ones.</summary>
+        internal readonly int _instanceId = Engine.NextInstanceId();
+
         public virtual string name
         {
             get => _name;
@@ -75,10 +78,10 @@ namespace UnityEngine
             go._keep = true;
         }
 
-        /// <summary>First component of type T on a live, active scene object (creation order).</summary>
+        /// <summary>First component of type T on a live, active scene object (lowest instance id).</summary>
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
-        /// <summary>Components of type T on live, active scene objects, in creation order.</summary>
+        /// <summary>Components of type T on live, active scene objects, sorted by instance id: run-time ones newest first, then the scene's in load order.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var found = new List<T>();
@@ -88,7 +91,7 @@ namespace UnityEngine
                 if (go is T g) found.Add(g);
                 found.AddRange(go._components.OfType<T>().Where(c => c));
             }
-            return found.ToArray();
+            return found.OrderBy(o => o._instanceId).ToArray();
         }
 
         #endregion
