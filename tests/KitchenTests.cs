@@ -15,9 +15,6 @@ namespace Tests
     /// <summary>Jobs 10, 11, 12, 14 and 15 (player controls, food, fire, sink and trash, cocktails) in the example kitchen.</summary>
     public class KitchenTests : WorldTest
     {
-        /// <summary>No guest groups come.</summary>
-        private static void NoGuests(Kitchen k) => Engine.Set(k.OrderManager, "maxAmountGroup", 0);
-
         /// <summary>The food a wrapper (or a plate's wrapper) carries.</summary>
         private static FoodProperties Food(GameObject held) => held ? held.GetComponentInChildren<FoodObject>()?.foodProperties : null;
 
@@ -102,12 +99,7 @@ namespace Tests
         [InlineData(true)]
         public void Job10_PlayerControls_MoveBoostPickDropUseThrow(bool online)
         {
-            if (online) JoinAsMaster();
-            var k = Kit.Kitchen(k =>
-            {
-                NoGuests(k);
-                if (online) Kit.Networked(k);
-            });
+            var k = Kit.Kitchen(online, 0);
             var p = k.Player;
             var anim = Engine.Get<Animator>(p, "anim");
             Engine.SetAxis("Horizontal", -1);
@@ -160,7 +152,7 @@ namespace Tests
         [Fact]
         public void Job10_PickLooseObject_HoldsIt()
         {
-            var k = Kit.Kitchen(NoGuests);
+            var k = Kit.Kitchen(false, 0);
             var ball = Kit.Carried(new GameObject("Ball"));
             ball.transform.position = new Vector3(0, 0, 3);
             Kit.At(k, new Vector3(0, 0, 2.4f), ball.transform.position);
@@ -173,12 +165,9 @@ namespace Tests
         [InlineData(true)]
         public void Job11_Food_DispenserRestocksStoveCooksUntilBurntFoodSetsFire(bool online)
         {
-            if (online) JoinAsMaster();
             var burnt = Props("Burnt", 0, FoodProperties.Healths.Broken);
-            var k = Kit.Kitchen(k =>
+            var k = Kit.Kitchen(online, 0, k =>
             {
-                NoGuests(k);
-                if (online) Kit.Networked(k);
                 k.Salad.transformedObject = burnt;
                 k.GameManager.inGameFoodProperties.Add(burnt);
             });
@@ -211,7 +200,7 @@ namespace Tests
         [Fact]
         public void Job11_Recipe_IngredientOnFoodWithRecipeGivesResult_ElseRefused()
         {
-            var k = Kit.Kitchen(NoGuests);
+            var k = Kit.Kitchen(false, 0);
             var mix = ScriptableObject.CreateInstance<FoodRecipe>();
             var errors = Engine.Errors.Count;
             mix.ingredientsList.Add(k.Lettuce);
@@ -243,12 +232,7 @@ namespace Tests
         [InlineData(true)]
         public void Job12_Fire_BlocksSpreadsAndDiesAfter50ExtinguisherHits(bool online)
         {
-            if (online) JoinAsMaster();
-            var k = Kit.Kitchen(k =>
-            {
-                NoGuests(k);
-                if (online) Kit.Networked(k);
-            });
+            var k = Kit.Kitchen(online, 0);
             var board = k.Board.GetComponent<SnapToSurface>();
             var dispenser = k.Dispenser.GetComponent<SnapToSurface>();
             Engine.Set(board, "fireParticules", Kit.Fire());
@@ -294,12 +278,7 @@ namespace Tests
         [InlineData(true)]
         public void Job14_SinkAndTrash_WashGivesCleanPlatesTrashDestroysDirtyGlassComesBackEmpty(bool online)
         {
-            if (online) JoinAsMaster();
-            var k = Kit.Kitchen(k =>
-            {
-                NoGuests(k);
-                if (online) Kit.Networked(k);
-            });
+            var k = Kit.Kitchen(online, 0);
             var sink = Sink(k, online);
             if (online) k.Trash.gameObject.AddComponent<PhotonView>();
             var rack = Engine.Get<GameObject>(sink, "plateSurface");
@@ -351,7 +330,7 @@ namespace Tests
         [InlineData("Ice", false)]
         public void Job14_TrashingFromAGlass_FullGlassComesBackEmptyElseOnlyTheContentGoes(string content, bool full)
         {
-            var k = Kit.Kitchen(NoGuests);
+            var k = Kit.Kitchen(false, 0);
             Engine.Set(k.Player, "moji", Kit.Carried(Engine.Prefab("MojiGlass")));
             var glass = Container("Glass", false);
             var inside = glass.objHeld = new GameObject(content);
@@ -367,7 +346,7 @@ namespace Tests
         [Fact]
         public void Job14_SinkFoam_GoesOffWhenTheLastPlateIsWashed()
         {
-            var k = Kit.Kitchen(NoGuests);
+            var k = Kit.Kitchen(false, 0);
             var sink = Sink(k);
             for (var i = 0; i < 2; i++)
             {
@@ -385,16 +364,10 @@ namespace Tests
         [InlineData(true)]
         public void Job15_Cocktail_GlassOnMatchingIngredientBecomesTheCocktail(bool online)
         {
-            if (online) JoinAsMaster();
             var mint = Props("Mojito", 13);
             mint.cocktailToSpawn = mint.cocktailToSpawnSingleplayer = Kit.Carried(Engine.Prefab("Mojito cocktail"));
             mint.cocktailToSpawn.AddComponent<PhotonView>();
-            var k = Kit.Kitchen(k =>
-            {
-                NoGuests(k);
-                if (online) Kit.Networked(k);
-                k.GameManager.inGameFoodProperties.Add(mint);
-            });
+            var k = Kit.Kitchen(online, 0, k => k.GameManager.inGameFoodProperties.Add(mint));
             var (glass, ingredient) = Bar(k, "MojiGlass", mint, online);
             Kit.Press(KeyCode.A);
             Assert.Equal("Mojito cocktail(Clone)", k.Player.objHeld.name);
@@ -407,7 +380,7 @@ namespace Tests
         [InlineData("MojiGlass", false)]
         public void Job15_Cocktail_OtherGlassRefusesIngredientWithoutCocktailGoesIntoGlass(string glassName, bool cocktail)
         {
-            var k = Kit.Kitchen(NoGuests);
+            var k = Kit.Kitchen(false, 0);
             var mint = Props("Mojito", 13);
             if (cocktail) mint.cocktailToSpawn = mint.cocktailToSpawnSingleplayer = Kit.Carried(Engine.Prefab("Mojito cocktail"));
             var (glass, ingredient) = Bar(k, glassName, mint);
@@ -428,6 +401,21 @@ namespace Tests
             var k = KitchenLevel.Build(configure);
             Engine.Step();
             return k;
+        }
+
+        /// <summary>
+        /// The example kitchen with at most that many guest groups; online it is played as the
+        /// room's master with its objects networked. configure runs after that.
+        /// </summary>
+        public static Kitchen Kitchen(bool online, int groups, System.Action<Kitchen> configure = null)
+        {
+            if (online) WorldTest.JoinAsMaster();
+            return Kitchen(k =>
+            {
+                Engine.Set(k.OrderManager, "maxAmountGroup", groups);
+                if (online) Networked(k);
+                configure?.Invoke(k);
+            });
         }
 
         /// <summary>Puts the player in front of the counter at x (row z = -2), facing it.</summary>

@@ -152,7 +152,7 @@ namespace Tests
         [Fact]
         public void Slip2_TableCleanedOnlyWhenNoPassSurfaceHolds_SeatsOfferedOnce()
         {
-            var k = Kit.Kitchen(k => Engine.Set(k.OrderManager, "maxAmountGroup", 0));
+            var k = Kit.Kitchen(false, 0);
             // Guests seated at the first pass surface leave: a dirty plate there, the second one empty.
             var pass = k.PassSurfaces[0];
             pass.GenerateOrder();
@@ -174,12 +174,7 @@ namespace Tests
         [InlineData(true)]
         public void Job9_Guests_QueueFollowSeatOrderEatLeaveAndComeAgainOnceCleaned(bool online)
         {
-            if (online) JoinAsMaster();
-            var k = Kit.Kitchen(k =>
-            {
-                Engine.Set(k.OrderManager, "maxAmountGroup", 1);
-                if (online) Kit.Networked(k);
-            });
+            var k = Kit.Kitchen(online, 1);
             var seats = Engine.Get<Transform[]>(k.Table, "seats").Select(s => s.position).ToList();
             var group = Kit.SeatGroup(k);
             Assert.All(group, g => Assert.Contains(seats, s => s == g.transform.position));
@@ -214,11 +209,7 @@ namespace Tests
         [Fact]
         public void Job9_NoTableThatFits_GroupWaitsAgain()
         {
-            var k = Kit.Kitchen(k =>
-            {
-                Engine.Set(k.OrderManager, "maxAmountGroup", 1);
-                k.Table.capacity = 0;
-            });
+            var k = Kit.Kitchen(false, 1, k => k.Table.capacity = 0);
             var group = Kit.SeatGroup(k);
             Assert.All(group, g => Assert.Equal(0, g.currentState));
             Assert.All(group, g => Assert.True(g.agent.enabled));
@@ -231,12 +222,7 @@ namespace Tests
         [InlineData(true)]
         public void Job13_Serving_WrongItemScoresInvalidOrderedDishCompletesOrder(bool online)
         {
-            if (online) JoinAsMaster();
-            var k = Kit.Kitchen(k =>
-            {
-                Engine.Set(k.OrderManager, "maxAmountGroup", 1);
-                if (online) Kit.Networked(k);
-            });
+            var k = Kit.Kitchen(online, 1);
             var group = Kit.SeatGroup(k);
             Engine.Run(3.1f);
             var pass = k.PassSurfaces.Single(p => p.tableOrder);
@@ -262,7 +248,7 @@ namespace Tests
         [Fact]
         public void Job13_ExpiredOrder_ScoresInvalidAndRestarts()
         {
-            var k = Kit.Kitchen(k => Engine.Set(k.OrderManager, "maxAmountGroup", 0));
+            var k = Kit.Kitchen(false, 0);
             var pass = k.PassSurfaces[1];
             pass.GenerateOrder();
             var order = pass.tableOrder;
@@ -277,7 +263,7 @@ namespace Tests
         [Fact]
         public void Job13_FullCokeGlass_GivesBonusAndEmptyBottle()
         {
-            var k = Kit.Kitchen(k => Engine.Set(k.OrderManager, "maxAmountGroup", 0));
+            var k = Kit.Kitchen(false, 0);
             var bottle = Kit.Carried(Engine.Prefab("CocaBottle"));
             Engine.Set(k.Player, "coca", bottle);
             var pass = k.PassSurfaces[0];

@@ -24,7 +24,7 @@ namespace Tests
         }
 
         /// <summary>Connects and creates a room, as the lobby does, so that this client is its master.</summary>
-        protected static void JoinAsMaster(Hashtable playerProperties = null)
+        internal static void JoinAsMaster(Hashtable playerProperties = null)
         {
             PhotonNetwork.ConnectUsingSettings();
             Engine.Step();
