@@ -193,12 +193,13 @@ namespace Tests
         }
 
         [Fact]
-        public void Job19_RichPresence_NoClientAtStart_ManagerAndUpdaterRemoveThemselves()
+        public void Job19_RichPresence_NoClientAtStart_UpdaterBeforeManagerSendsNothing_BothRemoveThemselves()
         {
             Engine.SetScenes("Main Menu", "Level 1 (Intro)");
             Engine.OnLoad("Level 1 (Intro)", () => Make<Updater>("Updater"));
             DiscordClient.Running = false;
             Engine.BeginBuild("Main Menu");
+            Make<Updater>("Menu updater");
             var status = Make<StatusManagement>("Discord");
             Engine.Play();
             Engine.Step();

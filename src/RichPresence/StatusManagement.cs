@@ -282,11 +282,11 @@ namespace RichPresence
         }
 
         /// <summary>
-        /// Sends no timestamps, so any lobby or in-game timer disappears; unlike the other phase
-        /// methods there is no null check on discord.
+        /// Sends no timestamps, so any lobby or in-game timer disappears.
         /// </summary>
         public void PostGame(string levelname, string details)
         {
+            if (discord == null) return;
             var activity = new Discord.Activity
             {
                 State = levelname,
