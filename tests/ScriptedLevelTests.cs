@@ -175,23 +175,33 @@ namespace Tests
             Assert.Empty(Engine.Errors);
         }
 
-        /// <summary>A rat sent to a pass surface is gone at once; one whose food was taken meanwhile comes back empty.</summary>
+        /// <summary>
+        /// A rat sent to a pass surface is gone at once; one whose food was taken, or whose surface a
+        /// player took up, meanwhile comes back empty and the surface keeps what it holds.
+        /// </summary>
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void Rats_LeavePassSurfacesAloneAndComeBackEmptyWhenTheFoodIsGone(bool onPass)
+        [InlineData("pass")]
+        [InlineData("taken")]
+        [InlineData("carried")]
+        public void Rats_LeavePassSurfacesAloneAndComeBackEmptyWhenTheFoodIsGoneOrCarried(string meanwhile)
         {
             new Level();
+            var onPass = meanwhile == "pass";
             var surface = onPass ? Pass(0).GetComponent<SnapToSurface>() : Counter("Counter", new Vector3(0, 0, 6));
             var food = surface.objHeld = Dish(Food("Cheese"), surface);
+            var player = Node("Player", null, new Vector3(0, 0, -6));
+            player.AddComponent<Rigidbody>();
+            Node("Model", player.transform).AddComponent<Animator>();
+            Engine.Set(player.AddComponent<PlayerController>(), "cameraToSpawn", Engine.Prefab("Camera"));
             RatSpawner();
             Engine.Run(1.1f);
             Assert.Equal(!onPass, Object.FindObjectOfType<RatScript>() != null);
-            if (!onPass) surface.PickFromSurface();
+            if (meanwhile == "taken") surface.PickFromSurface();
+            if (meanwhile == "carried") surface.holder = Node("Hands", player.transform);
             Engine.Run(6);
             Assert.Null(Object.FindObjectOfType<RatScript>());
             Assert.True(food);
-            Assert.Equal(onPass ? food : null, surface.objHeld);
+            Assert.Equal(meanwhile == "taken" ? null : food, surface.objHeld);
             Assert.Empty(Engine.Errors);
         }
 

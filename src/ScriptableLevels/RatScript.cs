@@ -88,13 +88,11 @@ namespace ScriptableLevels
                 }
                 else
                 {
-                    // The item is taken from the surface before the holder check. If a player now
-                    // holds the surface, the item is neither attached to the rat nor returned to
-                    // the surface.
-                    var item = _surface.PickFromSurface();
+                    // A surface that a player now holds keeps its item.
                     if (!_surface.holder ||
                         !_surface.holder.transform.parent.TryGetComponent<PlayerController>(out _))
                     {
+                        var item = _surface.PickFromSurface();
                         if (item)
                         {
                             if (_isInServer)
