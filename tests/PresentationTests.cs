@@ -82,6 +82,18 @@ namespace Tests
             Assert.Equal(0.475f, next.volume, 3);
             Engine.Run(4f);
             Assert.Equal(0f, next.volume, 2);
+
+            // A fade-out started during a fade-in replaces it; Stop(null) during a fade ends the music.
+            music.Stop(next);
+            Engine.Run(1f);
+            music.Transition();
+            Engine.Run(4f);
+            Assert.Equal(0f, next.volume, 2);
+            music.Stop(next);
+            Engine.Run(1f);
+            music.Stop(null);
+            Engine.Step(2);
+            Assert.False(menuTrack.isPlaying || next.isPlaying);
             Assert.Empty(Engine.Errors);
         }
 
@@ -98,7 +110,7 @@ namespace Tests
             music.Transition();
             Engine.Run(1f);
             Assert.NotSame(next, music.track);
-            Assert.False(next.isPlaying);
+            Assert.False(next.isPlaying || music.track.isPlaying);
             Assert.Equal(1f, music.track.volume);
             Assert.Empty(Engine.Errors);
         }

@@ -17,6 +17,8 @@ namespace AudioManagement
         public float maxVolume;
 
         public bool IsLite = false;
+        /// <summary>Set by Stop(null): no music until the next Stop(next), so Update does not start the own source.</summary>
+        private bool _ended;
         void Start()
         {
             generalVolume = 1f;
@@ -42,17 +44,17 @@ namespace AudioManagement
             // Both the component and the audio source's object must persist, or the playing track
             // would be lost on the next scene load.
             DontDestroyOnLoad(this);
-            DontDestroyOnLoad(track.gameObject);
+            if (track) DontDestroyOnLoad(track.gameObject);
         }
         
         private void Awake()
         {
-            track.Play();
+            if (track && !IsLite) track.Play();
         }
 
         void Update()
         {
-            if (!track && !IsLite)
+            if (!track && !IsLite && !_ended)
             {
                 Stop(gameObject.GetComponent<AudioSource>());
             }
@@ -62,6 +64,7 @@ namespace AudioManagement
         public void Stop(AudioSource next)
         {
             if (IsLite) return;
+            _ended = !next;
             
             if (track)
             {
@@ -72,6 +75,8 @@ namespace AudioManagement
             //If the next music source is null, it means there is no music to be next so this musicmanager is set to null
             if (!next)
             {
+                // The running fade would otherwise go on writing the volume of a null track.
+                if (_fade != null) StopCoroutine(_fade);
                 track = null;
                 return;
             }
@@ -102,7 +107,7 @@ namespace AudioManagement
         {
             if (track == null || IsLite)
             {
-                StopCoroutine(_fade);
+                yield break;
             }
             // Mode 1 counts seconds up to totalSecs (fade out), -1 counts down to 0 (fade in), in
             // 0.01 steps.
@@ -121,6 +126,8 @@ namespace AudioManagement
         public void Transition()
         {
             if (IsLite) return;
+            // A fade-in still running is stopped, or its end would stop this fade-out.
+            if (_fade != null) StopCoroutine(_fade);
             // Starting at 0.1 of 2 seconds means the fade out begins at 95% of maxVolume.
             _fade = (StartCoroutine(Fade(.1f, 1, 2f)));
             
