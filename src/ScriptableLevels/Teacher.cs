@@ -55,9 +55,10 @@ namespace ScriptableLevels
             {
                 if (_isInServer)
                 {
-                    // The RPC is sent every frame the input is held until the master's reply
-                    // clears _isLooking, so several deductions can happen from one move.
+                    // The look ends here at once, so one move sends one RPC before the master's
+                    // reply ends it for everyone.
                     _photonView.RPC("RPC_Detected", RpcTarget.MasterClient);
+                    _isLooking = false;
                 }
                 else
                 {
