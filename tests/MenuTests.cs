@@ -200,7 +200,7 @@ namespace Tests
             Assert.Equal("Accumulated Score: 10", end.GetComponentsInChildren<TextMeshProUGUI>()[1].text);
             Assert.Equal(new[] { true, false, false }, stars.Select(s => _lit.Equals((Color32) s.color)));
             Engine.Step(5);
-            Assert.Equal("Accumulated Score: 30", end.GetComponentsInChildren<TextMeshProUGUI>()[1].text);
+            Assert.Equal("Accumulated Score: 25", end.GetComponentsInChildren<TextMeshProUGUI>()[1].text);
             Assert.Equal(new[] { true, true, false }, stars.Select(s => _lit.Equals((Color32) s.color)));
 
             end.Restart();

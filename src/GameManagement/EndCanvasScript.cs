@@ -61,14 +61,13 @@ namespace GameManagement
 
         /// <summary>
         /// Counts the score up 10 per frame until the remaining total reaches zero or below.
-        /// Example: a score of 25 shows 10, 20, 30 then stops, so the final figure is rounded up to
-        /// a multiple of 10.
+        /// Example: a score of 25 shows 10, 20, 25 then stops.
         /// </summary>
         public void Update()
         {
             if (_totalScore <= 0) return;
             
-            _levelScore += 10;
+            _levelScore += System.Math.Min(10, _totalScore);
 
             _score.text = "Accumulated Score: " + _levelScore;
 
