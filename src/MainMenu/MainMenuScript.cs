@@ -40,6 +40,8 @@ namespace MainMenu
             // index must be a valid position in canvas. Every other canvas is hidden first, so
             // only one stays visible.
             canvas[index].SetActive(true);
+            // A delayed step of the previous open or close no longer runs.
+            StopAllCoroutines();
             StartCoroutine(LevelDescriptionSetActive());
         }
 
@@ -59,6 +61,7 @@ namespace MainMenu
             }
             
             levelDescription.SetActive(false);
+            StopAllCoroutines();
             StartCoroutine(ReActivateMainCanvas());
         }
 
