@@ -158,6 +158,16 @@ namespace Tests
             Kit.At(k, new Vector3(0, 0, 2.4f), ball.transform.position);
             Kit.Press(KeyCode.A);
             Assert.Same(ball, k.Player.objHeld);
+            Kit.Press(KeyCode.A); // dropped where it stands
+            Assert.False(k.Player.objHeld);
+
+            var salad = Take(k, k.Salad);
+            Kit.At(k, new Vector3(3, 0, 0), new Vector3(3, 0, 1));
+            Kit.Press(KeyCode.A); // on the floor, free to go into a carried tray
+            var tray = Container("Tray", false);
+            k.Player.PickObject(tray.transform.parent.gameObject);
+            Kit.Press(KeyCode.A);
+            Assert.Same(salad, tray.objHeld);
         }
 
         [Theory]

@@ -63,6 +63,24 @@ namespace Tests
         }
 
         [Fact]
+        public void Job29_NetworkObjects_OnlyTheMasterSpawnsTheWaitingPlayersSkin()
+        {
+            JoinAsMaster();
+            PhotonServer.SwitchMaster(PhotonServer.JoinPlayer("Host"));
+            Engine.Step();
+            Level();
+            Engine.Step(5); // the host's skin for this player is still on its way
+            var player = Object.FindObjectOfType<PlayerController>();
+            Assert.Single(Engine.Get<List<Transform>>(Object.FindObjectOfType<NameSetter>(), "_transforms"));
+
+            PhotonServer.SwitchMaster(PhotonNetwork.LocalPlayer); // the host left first
+            Engine.Step(3);
+            Assert.Single(player.GetComponentsInChildren<SkinSetter>());
+            Assert.True(Engine.Get<Animator>(player, "anim"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void Job29_NetworkObjects_FoodGoesUnderItsDispenserThenIntoItsWrapper()
         {
             JoinAsMaster();

@@ -109,11 +109,11 @@ namespace PlayerManagement
         private void Update()
         {
             // Until an animator is assigned through SetAnimator, no input is handled. In a
-            // networked game the custom properties are requested and the skin is spawned again on
-            // every such frame, until an animator arrives.
+            // networked game only the master, the one client that can spawn the skin, requests the
+            // custom properties and spawns it again on such a frame; the others wait for its skin.
             if (!anim)
             {
-                if (_isInServer)
+                if (_isInServer && PhotonNetwork.IsMasterClient)
                 {
                     FindObjectOfType<NameSetter>().GetProperties(_photonView); //on recupere ses propiete custom
 
@@ -306,7 +306,7 @@ namespace PlayerManagement
                                 else
                                 {
                                     Vector3 posUnderGround = new Vector3(0f, -50f, 0f);
-                                    GameObject emptyGlass = new GameObject();
+                                    GameObject emptyGlass = null;
 
                                     if (objOnPlaceholder.name == "MojiGlassFull")
                                     { emptyGlass = Instantiate(moji, posUnderGround, Quaternion.identity); }
@@ -508,7 +508,7 @@ namespace PlayerManagement
                                 }
                                 else
                                 {
-                                    GameObject emptyGlass = new GameObject();
+                                    GameObject emptyGlass = null;
 
                                     if (fp.name == "DirtyMoji")
                                     { emptyGlass = Instantiate(moji, posUnderGround, Quaternion.identity); }
@@ -585,17 +585,20 @@ namespace PlayerManagement
                 else
                 {
                     RemoveParentNotOnNetwork();
-                    // This looks at the player's own first child and components, not at objHeld's.
-                    if (transform.childCount <= 0) return;
-                    if (transform.GetChild(0).TryGetComponent(out FoodObject fo))
+                    // As RPC_RemoveObjHolder does online, the holders on objHeld's first child and
+                    // on objHeld itself are cleared.
+                    if (objHeld.transform.childCount > 0)
                     {
-                        fo.holder = null;
+                        if (objHeld.transform.GetChild(0).TryGetComponent(out FoodObject fo))
+                        {
+                            fo.holder = null;
+                        }
+                        if (objHeld.transform.GetChild(0).TryGetComponent(out SnapToSurface surface))
+                        {
+                            surface.holder = null;
+                        }
                     }
-                    if (transform.GetChild(0).TryGetComponent(out SnapToSurface surface))
-                    {
-                        surface.holder = null;
-                    }
-                    if (TryGetComponent(out Extinguisher ext))
+                    if (objHeld.TryGetComponent(out Extinguisher ext))
                     {
                         ext.holder = null;
                     }
@@ -809,11 +812,8 @@ namespace PlayerManagement
                 {
                     if (col.transform.childCount>0 && col.transform.GetChild(0).TryGetComponent(out FoodObject fo))
                     {
-                        // This returns from the whole method, not just the loop: if any
-                        // overlapping food sits in a movable object, the scan stops and both
-                        // _closestObj and _closestSurface keep their values from the previous
-                        // call.
-                        if (fo.inMovableObject) return;
+                        // A food that sits in a movable object is skipped, and the scan goes on.
+                        if (fo.inMovableObject) continue;
                     }
                     
                     if(col.gameObject!=objHeld) possibleInteractionObjects.Add(col.gameObject);
