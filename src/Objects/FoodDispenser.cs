@@ -26,9 +26,6 @@ namespace Objects {
 
         private void Update()
         {
-            // Online only the master spawns food, or every client would add a copy.
-            if (_isInServer && !PhotonNetwork.IsMasterClient) return;
-            
             // A second child under the parent is taken to be the display, whose first child faces
             // the camera.
             if (transform.parent.childCount > 1)
@@ -39,6 +36,9 @@ namespace Objects {
                 // Make the display point towards the camera
                 transform.parent.GetChild(1).GetChild(0).LookAt(cameraTransform);
             }
+            
+            // Online only the master spawns food, or every client would add a copy.
+            if (_isInServer && !PhotonNetwork.IsMasterClient) return;
             
             // If an object is held, there is nothing to dispense
             if (_surface.objHeld) return;

@@ -51,10 +51,10 @@ namespace PlayerManagement
         private void Update()
         {
             // Finds the camera again if it is missing, for example after the camera object was
-            // destroyed.
+            // destroyed; until one is found, the labels wait.
             if(!_cam) Start();
             
-            if (_transforms.Count == 0) return;
+            if (!_cam || _transforms.Count == 0) return;
 
             for (int i = 0; i < _transforms.Count; i++)
             {
