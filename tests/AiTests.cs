@@ -14,6 +14,7 @@ namespace Tests
         private readonly List<FoodProperties> _base;
         private readonly FoodProperties[] _dispensed = new FoodProperties[11];
         private Level _level;
+        private float _served;
 
         public AiTests()
         {
@@ -23,7 +24,7 @@ namespace Tests
         [Fact]
         public void Job28_AiCook_ChopsCooksCombinesPlatesAndServes()
         {
-            var leaf = Base("Chopped lettuce", 0, Food("Lettuce", 0, 0.3f));
+            var leaf = Base("Chopped lettuce", 0, Food("Lettuce", 0, 0.2f));
             var cooked = Base("Cooked steak", 3, Food("Steak", 8, 0.3f));
             var sandwich = Food("Sandwich");
             var recipe = Recipe(leaf, cooked, sandwich);
@@ -37,6 +38,8 @@ namespace Tests
                 "Stove: | Counter:Sandwich | Pan", "PlateCounter: | Counter:Sandwich | ", "PlateCounter: | Counter: | Sandwich",
                 "PlateCounter:Sandwich | Counter: | ", "PlateCounter: | Counter: | Plate", "PlateCounter: | Counter:Sandwich | "
             }, trace);
+            // Each use of the board waits out its cooldown, 20 s: two uses chop the lettuce, a third wait sees it.
+            Assert.InRange(_served, 45, 50);
             Assert.Empty(Engine.Errors);
         }
 
@@ -55,6 +58,28 @@ namespace Tests
                 "PlateCounter: | Counter:Sandwich | ", "PlateCounter: | Counter: | Sandwich", "PlateCounter:Sandwich | Counter: | ",
                 "PlateCounter: | Counter: | Plate", "PlateCounter: | Counter:Sandwich | "
             }, trace);
+            Assert.Empty(Engine.Errors);
+        }
+
+        /// <summary>Base ingredient 6 is chopped on the board, then ground on the pilon.</summary>
+        [Fact]
+        public void AiCook_ChopsThenGrindsBaseIngredientSix()
+        {
+            var mint = Food("Mint", 0, 0.1f);
+            var paste = Base("Mint paste", 6, mint);
+            (mint.transformedObject = Food("Chopped mint", 0, 0.1f)).transformedObject = paste;
+            var mojito = Food("Mojito");
+            var trace = Run(mojito, Recipe(Base("Bread", 2), paste, mojito));
+            Assert.Contains("Pilon:Mint paste | Counter:Bread | ", trace);
+        }
+
+        /// <summary>A recipe needed twice is made once: its second copy finds its result in storage.</summary>
+        [Fact]
+        public void AiCook_RecipeNeededTwiceTakesItsResultFromStorage()
+        {
+            var (dressed, twice) = (Food("Dressed bread"), Food("Double"));
+            var trace = Run(twice, Recipe(dressed, dressed, twice), Recipe(Base("Bread", 2), Base("Butter", 9), dressed));
+            Assert.Equal("PlateCounter: | Counter:Dressed bread | ", trace.Last());
             Assert.Empty(Engine.Errors);
         }
 
@@ -85,8 +110,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// Plays the cook on its order for 10 s and returns what was seen each time it changed: the
-        /// work spot's surface and foods, the storage's foods, and the held object.
+        /// Plays the cook on its order until nothing changed for 25 s (longer than a use's cooldown) and
+        /// returns what was seen each time it changed: the work spot's surface and foods, the
+        /// storage's foods, and the held object.
         /// </summary>
         private List<string> Run(FoodProperties order, params FoodRecipe[] recipes)
         {
@@ -97,7 +123,7 @@ namespace Tests
             var spots = new[] { Node("Work", null, new Vector3(-2, 0, 2)).transform, Node("Storage", null, new Vector3(2, 0, 2)).transform };
             Engine.Set(ai, "objectPlaceholder", Node("Hands", cook.transform, new Vector3(0, 1, 0.5f)));
             Engine.Set(ai, "workSurfaceTransform", spots);
-            Engine.Set(ai, "surfaces", new[] { Spot("Counter"), Spot("Board"), Stove(), Spot("PlateCounter", Plate()) });
+            Engine.Set(ai, "surfaces", new[] { Spot("Counter"), Spot("Board"), Stove(), Spot("PlateCounter", Plate()), Spot("Glass"), Spot("Pilon") });
             Engine.Set(ai, "baseIngredientList", _base);
             Engine.Set(ai, "propertiesToTransform", _dispensed);
             Engine.Set(ai, "final", Enumerable.Repeat(order, 6).ToArray());
@@ -107,11 +133,11 @@ namespace Tests
             ai.Begin();
 
             var trace = new List<string>();
-            for (var i = 0; i < 500; i++)
+            for (var i = 0; i * Engine.FrameTime < _served + 25; i++)
             {
                 var surfaces = spots.Select(t => t.GetChild(0).GetComponentInChildren<SnapToSurface>()).ToArray();
                 var now = $"{surfaces[0].name}:{Foods(surfaces[0])} | Counter:{Foods(surfaces[1])} | {ai.objectHeld?.name.Replace("(Clone)", "")}";
-                if (trace.LastOrDefault() != now) trace.Add(now);
+                if (trace.LastOrDefault() != now) { trace.Add(now); _served = i * Engine.FrameTime; }
                 Engine.Step();
             }
             return trace;
@@ -124,7 +150,7 @@ namespace Tests
         {
             var root = Engine.Prefab(name + "Base");
             var surface = Node(name, root.transform).AddComponent<SnapToSurface>();
-            if (name == "Board") surface.gameObject.AddComponent<UseObject>();
+            if (name is "Board" or "Pilon") surface.gameObject.AddComponent<UseObject>();
             if (held == null) return root;
             held.transform.SetParent(surface.transform, false);
             surface.objHeld = held;

@@ -26,6 +26,10 @@ namespace AI
         /// to set it before its first yield or the queue moves on at once.
         /// </summary>
         private bool _inAction = false;
+        /// <summary>
+        /// This counts the running sequences. A sequence waits until those its steps started end.
+        /// </summary>
+        private int _sequenceDepth;
         
         [Header("AI Attributes")]
         [SerializeField] private GameObject objectPlaceholder;
@@ -240,9 +244,10 @@ namespace AI
                 s.GetComponent<UseObject>().Use(null);
                 yield return new WaitUntil(() =>
                 {
-                    while (_useSurfaceCoolDownTimer > 0)
+                    if (_useSurfaceCoolDownTimer > 0)
                     {
                         _useSurfaceCoolDownTimer -= Time.deltaTime * 0.5f;
+                        return false;
                     }
                     _useSurfaceCoolDownTimer = _useSurfaceCoolDown;
                     return true;
@@ -324,21 +329,23 @@ namespace AI
 
         /// <summary>
         /// This runs the steps one after another. Each step is started only when no action is
-        /// running. The front entry is removed after the wait, so a step that set no action is
-        /// still dropped after one frame.
+        /// running, and the next one only once the sequences it started have ended too. A step
+        /// that set no action is followed by the next one after one frame.
         /// </summary>
         private IEnumerator<WaitUntil> Sequence(List<Func<Component, WaitUntil>> functions)
         {
+            int depth = ++_sequenceDepth;
             while (functions.Count > 0)
             {
                 if (!_inAction)
                 {
                     functions[0](null);
+                    functions.RemoveAt(0);
                 }
 
-                yield return new WaitUntil(() => !_inAction);
-                functions.RemoveAt(0);
+                yield return new WaitUntil(() => !_inAction && _sequenceDepth == depth);
             }
+            _sequenceDepth--;
         }
 
         /// <summary>
@@ -363,8 +370,8 @@ namespace AI
         private void StartOrder()
         {
             _currentRecipe = toDoList[0];
-            PrepareRecipe();
             toDoList.RemoveAt(0);
+            PrepareRecipe();
         }
 
         /// <summary>
@@ -392,7 +399,7 @@ namespace AI
             if (toDoList.Count > 0)
             {
                 GameObject surfaceHeld = workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>().objHeld;
-                if (surfaceHeld.transform.childCount > 0)
+                if (surfaceHeld && surfaceHeld.transform.childCount > 0)
                 {
                     if (surfaceHeld.transform.GetChild(0).TryGetComponent(out FoodObject fo))
                         _foodInStorage = fo.foodProperties;
@@ -428,7 +435,8 @@ namespace AI
             // result is recorded, and the order moves on to the next recipe with cleared flags.
             if (!baseIngredientList.Contains(food))
             {
-                _foodInStorage = workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>().objHeld.GetComponentInChildren<FoodObject>().foodProperties;
+                GameObject stored = workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>().objHeld;
+                _foodInStorage = stored ? stored.GetComponentInChildren<FoodObject>().foodProperties : null;
                 _readyI1 = false;
                 _readyI2 = false;
                 StartOrder();
@@ -540,6 +548,7 @@ namespace AI
                                     StartCoroutine(Use());
                                     return null;
                                 });
+                                StartCoroutine(Sequence(todo4));
                                 return null;
                             }
                         }));
