@@ -298,7 +298,9 @@ namespace Tests
             Engine.Release(KeyCode.E);
             Engine.Step();
             Assert.Equal(1, rack.transform.childCount);
-            Assert.True(rack.transform.GetChild(0).GetComponentInChildren<SnapToSurface>().isPlate);
+            var clean = rack.transform.GetChild(0).GetComponentInChildren<SnapToSurface>();
+            Assert.True(clean.isPlate);
+            Assert.Same(rack, clean.holder);
             Assert.True(sink.onFoam);
             Assert.Equal("Foam(Clone)", sink.transform.GetChild(1).name);
             Assert.Equal(0, sink.amountOfPlates);

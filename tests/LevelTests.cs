@@ -273,11 +273,13 @@ namespace Tests
             var inside = new GameObject("MoveablePlaceHolder").AddComponent<SnapToSurface>();
             inside.transform.SetParent(glass.transform);
             inside.isGlass = true;
-            inside.objHeld = new GameObject("CocaGlassFull");
             Kit.At(k, front, pass.transform.position);
             k.Player.PickObject(glass);
+            Kit.Press(KeyCode.A); // an empty glass is refused
             Assert.Same(glass, k.Player.objHeld);
+            Assert.Empty(Engine.Errors);
 
+            inside.objHeld = new GameObject("CocaGlassFull");
             Kit.Press(KeyCode.A);
             Assert.False(glass);
             Assert.Equal("CocaBottle(Clone)", k.Player.objHeld.name);

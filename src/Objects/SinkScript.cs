@@ -113,7 +113,8 @@ namespace Objects
         [PunRPC]
         private void RPC_InitPlate()
         {
-            var scriptHolder = GetComponentInChildren<SnapToSurface>();
+            // The new plate is the last child of plateSurface; the sink's own surface is not it.
+            var scriptHolder = plateSurface.transform.GetChild(plateSurface.transform.childCount - 1).GetComponentInChildren<SnapToSurface>();
                 scriptHolder.holder     = plateSurface;
                 scriptHolder.isInServer = true;
         }

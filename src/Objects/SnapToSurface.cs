@@ -140,7 +140,7 @@ namespace Objects
                 {
                     if (obj.transform.GetChild(0).TryGetComponent(out SnapToSurface surface))
                     {
-                        if (surface.objHeld.name == "CocaGlassFull")
+                        if (surface.objHeld && surface.objHeld.name == "CocaGlassFull")
                         {
                             // The player is expected to be two levels above the carried object in
                             // the hierarchy.
