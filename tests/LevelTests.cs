@@ -245,10 +245,12 @@ namespace Tests
             Assert.Empty(Engine.Errors);
         }
 
-        [Fact]
-        public void Job13_ExpiredOrder_ScoresInvalidAndRestarts()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Job13_ExpiredOrder_ScoresInvalidAndRestarts(bool online)
         {
-            var k = Kit.Kitchen(false, 0);
+            var k = Kit.Kitchen(online, 0);
             var pass = k.PassSurfaces[1];
             pass.GenerateOrder();
             var order = pass.tableOrder;
@@ -258,6 +260,17 @@ namespace Tests
             Assert.Same(order, pass.tableOrder);
             Assert.InRange(order.currentTimer, 59f, 60f);
             Assert.Single(k.GameManager.GameObjectOrderList);
+            if (!online) return;
+
+            // Another player becomes master: only its steps move the timer here.
+            var ann = PhotonServer.JoinPlayer("Ann");
+            PhotonServer.SwitchMaster(ann);
+            Engine.Step();
+            var left = order.currentTimer;
+            PhotonServer.ReceiveRpc(ann, pass.GetComponent<PhotonView>(), "RPC_OrderTimer", 1f);
+            Engine.Run(1);
+            Assert.Equal(left - 1, order.currentTimer, 3);
+            Assert.Empty(Engine.Errors);
         }
 
         [Fact]

@@ -101,6 +101,9 @@ namespace Objects
                    // return if this isn't the masterclient
                    if (!PhotonNetwork.IsMasterClient) return;
                
+                   // The master restarts its timer at once, so the update is sent only once while
+                   // the reset goes through the server.
+                   tableOrder.currentTimer = tableOrder.timer;
                    // updat the order
                    _photonView.RPC("RPC_UpdateOrder", RpcTarget.AllViaServer);
                    // Non-master clients fall through and only wait for the master's RPC.
@@ -118,9 +121,10 @@ namespace Objects
                    // updates the timer
                    if (_isOnServer)
                    {
-                       // Each client sends its own step to all clients, so with several players
-                       // the timer drops once per client every tick.
-                       _photonView.RPC("RPC_OrderTimer", RpcTarget.AllViaServer, Time.deltaTime);
+                       // Only the master sends its step to all clients, so the timer drops once
+                       // every tick whatever the number of players.
+                       if (PhotonNetwork.IsMasterClient)
+                           _photonView.RPC("RPC_OrderTimer", RpcTarget.AllViaServer, Time.deltaTime);
                        // Returns so the local timer is not reduced twice.
                        return;
                    }
