@@ -444,6 +444,10 @@ namespace Tests
             Press(KeyCode.A);
             Assert.All(lead.relatives, c => Assert.Equal(1, c.currentState));
             At(k, new Vector3(3, 0, 1.5f), k.Table.transform.position);
+            Engine.Step(2);
+            // A guest more than 3 from whom it follows walks.
+            Assert.All(lead.relatives, c => Assert.True(Engine.Get<Animator>(c, "anim").GetBool("condWalk") ||
+                Vector3.Distance(c.transform.position, Engine.Get<GameObject>(c, "_master").transform.position) <= 3));
             Engine.Run(3);
             Press(KeyCode.A);
             return lead.relatives;

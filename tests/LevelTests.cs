@@ -206,11 +206,23 @@ namespace Tests
             Assert.Empty(Engine.Errors);
         }
 
+        /// <summary>Groups of two, of the first guest prefab.</summary>
+        private class Pairs : System.Random
+        {
+            public override int Next(int maxValue) => 1;
+            public override int Next(int minValue, int maxValue) => minValue;
+        }
+
         [Fact]
         public void Job9_NoTableThatFits_GroupWaitsAgain()
         {
-            var k = Kit.Kitchen(false, 1, k => k.Table.capacity = 0);
+            var k = Kit.Kitchen(false, 1, k =>
+            {
+                k.Table.capacity = 0;
+                Engine.Set(k.OrderManager, "_rndSys", new Pairs());
+            });
             var group = Kit.SeatGroup(k);
+            Assert.Equal(2, group.Count);
             Assert.All(group, g => Assert.Equal(0, g.currentState));
             Assert.All(group, g => Assert.True(g.agent.enabled));
             Assert.True(k.Table.empty);

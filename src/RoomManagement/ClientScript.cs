@@ -171,7 +171,7 @@ namespace RoomManagement
 
         /// <summary>
         /// Sends the final member list only after numberOfRelatives calls; a group with no
-        /// companions never gets here. The counter is then reset for the seating count-down.
+        /// companions never gets here. The counter is then reset.
         /// </summary>
         public void ClientInitialized()
         {
@@ -244,13 +244,10 @@ namespace RoomManagement
                 if (anim.GetBool("condWalk"))
                     return;
 
-                foreach (var relative in relatives)
-                {
-                    if (isInServer)
-                        relative.GetComponent<PhotonView>().RPC("RPC_TriggerIdle", RpcTarget.AllViaServer, false);
-                    else
-                        relative.anim.SetBool("condWalk", true);
-                }
+                if (isInServer)
+                    GetComponent<PhotonView>().RPC("RPC_TriggerIdle", RpcTarget.AllViaServer, false);
+                else
+                    anim.SetBool("condWalk", true);
 
             }
             else
@@ -258,13 +255,10 @@ namespace RoomManagement
                 if (!anim.GetBool("condWalk"))
                     return;
 
-                foreach (var relative in relatives)
-                {
-                    if (isInServer)
-                        relative.GetComponent<PhotonView>().RPC("RPC_TriggerIdle", RpcTarget.AllViaServer, true);
-                    else
-                        relative.anim.SetBool("condWalk", false);
-                }
+                if (isInServer)
+                    GetComponent<PhotonView>().RPC("RPC_TriggerIdle", RpcTarget.AllViaServer, true);
+                else
+                    anim.SetBool("condWalk", false);
             }
         }
         
@@ -361,6 +355,8 @@ namespace RoomManagement
                         } else 
                             OrderManager.Instance.SpawnPointFree(spawnPoint);
                     
+                    // One count for each RPC_FitUnderTable handler and one for the call below.
+                    counter = relatives.Count + 1;
                     foreach (var relative in relatives)
                     {
                         if (isInServer)
@@ -577,9 +573,8 @@ namespace RoomManagement
         {
             yield return new WaitForSeconds(seconds);
 
-            // Fallback object with no ClientScript; if no member has a pass surface, the calls
-            // after the loop fail on it.
-            var client = new GameObject();
+            // No fallback; if no member has a pass surface, the calls after the loop fail on null.
+            GameObject client = null;
             
             foreach (var relative in relatives)
             {
