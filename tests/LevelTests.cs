@@ -206,11 +206,23 @@ namespace Tests
             Assert.Empty(Engine.Errors);
         }
 
+        /// <summary>Groups of two, of the first guest prefab.</summary>
+        private class Pairs : System.Random
+        {
+            public override int Next(int maxValue) => 1;
+            public override int Next(int minValue, int maxValue) => minValue;
+        }
+
         [Fact]
         public void Job9_NoTableThatFits_GroupWaitsAgain()
         {
-            var k = Kit.Kitchen(false, 1, k => k.Table.capacity = 0);
+            var k = Kit.Kitchen(false, 1, k =>
+            {
+                k.Table.capacity = 0;
+                Engine.Set(k.OrderManager, "_rndSys", new Pairs());
+            });
             var group = Kit.SeatGroup(k);
+            Assert.Equal(2, group.Count);
             Assert.All(group, g => Assert.Equal(0, g.currentState));
             Assert.All(group, g => Assert.True(g.agent.enabled));
             Assert.True(k.Table.empty);
@@ -245,10 +257,12 @@ namespace Tests
             Assert.Empty(Engine.Errors);
         }
 
-        [Fact]
-        public void Job13_ExpiredOrder_ScoresInvalidAndRestarts()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Job13_ExpiredOrder_ScoresInvalidAndRestarts(bool online)
         {
-            var k = Kit.Kitchen(false, 0);
+            var k = Kit.Kitchen(online, 0);
             var pass = k.PassSurfaces[1];
             pass.GenerateOrder();
             var order = pass.tableOrder;
@@ -258,6 +272,17 @@ namespace Tests
             Assert.Same(order, pass.tableOrder);
             Assert.InRange(order.currentTimer, 59f, 60f);
             Assert.Single(k.GameManager.GameObjectOrderList);
+            if (!online) return;
+
+            // Another player becomes master: only its steps move the timer here.
+            var ann = PhotonServer.JoinPlayer("Ann");
+            PhotonServer.SwitchMaster(ann);
+            Engine.Step();
+            var left = order.currentTimer;
+            PhotonServer.ReceiveRpc(ann, pass.GetComponent<PhotonView>(), "RPC_OrderTimer", 1f);
+            Engine.Run(1);
+            Assert.Equal(left - 1, order.currentTimer, 3);
+            Assert.Empty(Engine.Errors);
         }
 
         [Fact]
@@ -273,11 +298,13 @@ namespace Tests
             var inside = new GameObject("MoveablePlaceHolder").AddComponent<SnapToSurface>();
             inside.transform.SetParent(glass.transform);
             inside.isGlass = true;
-            inside.objHeld = new GameObject("CocaGlassFull");
             Kit.At(k, front, pass.transform.position);
             k.Player.PickObject(glass);
+            Kit.Press(KeyCode.A); // an empty glass is refused
             Assert.Same(glass, k.Player.objHeld);
+            Assert.Empty(Engine.Errors);
 
+            inside.objHeld = new GameObject("CocaGlassFull");
             Kit.Press(KeyCode.A);
             Assert.False(glass);
             Assert.Equal("CocaBottle(Clone)", k.Player.objHeld.name);
