@@ -60,8 +60,9 @@ namespace Objects
                 localTransform.SetParent(parentObj.transform.parent);
             }
             
-            // initialize the parent object and other scripts if given foodProperties.
-            parentObj.transform.parent = transform;
+            // initialize the parent object and other scripts if given foodProperties; a parent
+            // that now holds the wrapper stays where it is.
+            if (localTransform.parent != parentObj.transform) parentObj.transform.parent = transform;
             
             // The parent view is now the wrapper's child; everything below only applies when that
             // child is a food object.
