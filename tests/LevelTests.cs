@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 8, 9 and 13 (level round, guests, serving) on the example kitchen level, and issue 9's slips 2 and 3.</summary>
+    /// <summary>Jobs 8, 9 and 13 (level round, guests, serving) on the example kitchen level, and the rules they rest on.</summary>
     public class LevelTests : WorldTest
     {
         /// <summary>A kitchen of levelSeconds with a rush of 5 s, a music manager playing a menu track, and no guests.</summary>
@@ -129,7 +129,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Slip3_AddSecondsAfterRush_BackToClassicOnceAndRearmsCues()
+        public void Job8_AddSecondsAfterRush_BackToClassicOnceAndRearmsCues()
         {
             var (k, music) = Round(10);
             var gm = k.GameManager;
@@ -150,7 +150,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Slip2_TableCleanedOnlyWhenNoPassSurfaceHolds_SeatsOfferedOnce()
+        public void Job9_TableCleanedOnlyWhenNoPassSurfaceHolds_SeatsOfferedOnce()
         {
             var k = Kit.Kitchen(false, 0);
             // Guests seated at the first pass surface leave: a dirty plate there, the second one empty.

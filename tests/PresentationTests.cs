@@ -128,7 +128,7 @@ namespace Tests
             return (music, volume);
         }
 
-        /// <summary>Also issue 9, slip 1: the music level follows the new general volume, not the previous one.</summary>
+        /// <summary>Also: the music level follows the new general volume, not the previous one.</summary>
         [Fact]
         public void Job18_Volume_SlidersFromManager_Mute_MasterAndMusicVolume()
         {
