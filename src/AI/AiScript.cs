@@ -107,8 +107,7 @@ namespace AI
         {
             if (workSurfaceTransform[positionIndex].childCount > 0)
                 Destroy(workSurfaceTransform[positionIndex].GetChild(0).gameObject);
-            GameObject temp = Instantiate(surfaces[surfaceId], workSurfaceTransform[positionIndex]);
-            return temp;
+            return Instantiate(surfaces[surfaceId], workSurfaceTransform[positionIndex]);
         }
 
         /// <summary>
@@ -285,8 +284,8 @@ namespace AI
                 _currentRecipe.result == final[4] || _currentRecipe.result == final[5])
                 endCommand.Add(_ =>
                 {
-                    List<Func<Component, WaitUntil>> temp2 = new List<Func<Component, WaitUntil>>();
-                    temp2.Add(_ =>
+                    List<Func<Component, WaitUntil>> serveSteps = new List<Func<Component, WaitUntil>>();
+                    serveSteps.Add(_ =>
                     {
                         StartCoroutine(Pick(workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>())); //go pick up food
                         return null;
@@ -294,22 +293,22 @@ namespace AI
                     // The plate is spawned on work spot 0 when this step runs, not when the queue
                     // is built.
                     SnapToSurface plate = SpawnSurface(0, 3).GetComponentInChildren<SnapToSurface>(); //get the plate
-                    temp2.Add(_ =>
+                    serveSteps.Add(_ =>
                     {
                         StartCoroutine(Drop(plate.transform.GetChild(0).GetComponentInChildren<SnapToSurface>())); //go drop food on plate
                         return null;
                     });
-                    temp2.Add(_ =>
+                    serveSteps.Add(_ =>
                     {
                         StartCoroutine(Pick(plate)); //pick up plate
                         return null;
                     });
-                    temp2.Add(_ =>
+                    serveSteps.Add(_ =>
                     {
                         StartCoroutine(Drop(workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>())); //drop on serve table
                         return null;
                     });
-                    StartCoroutine(Sequence(temp2));
+                    StartCoroutine(Sequence(serveSteps));
                     return null;
                 });
             StartCoroutine(Sequence(endCommand)); //do the end
@@ -459,29 +458,29 @@ namespace AI
                 {
                     todo.Add(_ =>
                     {
-                        List<Func<Component, WaitUntil>> todo3 = new List<Func<Component, WaitUntil>>();
+                        List<Func<Component, WaitUntil>> pourSteps = new List<Func<Component, WaitUntil>>();
                         Objects.SnapToSurface glass = SpawnSurface(0, 4).GetComponentInChildren<Objects.SnapToSurface>(); //get the glass
-                        todo3.Add(_ =>
+                        pourSteps.Add(_ =>
                         {
                             StartCoroutine(Pick(glass)); //go pick the glass
                             return null;
                         });
-                        todo3.Add(_ =>
+                        pourSteps.Add(_ =>
                         {
                             StartCoroutine(Pick(dispenser.GetComponent<Objects.SnapToSurface>())); //Fill the glass
                             return null;
                         });
-                        todo3.Add(_ =>
+                        pourSteps.Add(_ =>
                         {
                             StartCoroutine(Drop(workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>()));
                             return null;
                         });
-                        todo3.Add(_ =>  
+                        pourSteps.Add(_ =>  
                         {
                             StartCoroutine(Drop(workSurfaceTransform[0].GetChild(0).GetComponentInChildren<SnapToSurface>())); //place the glass
                             return null;
                         });
-                        StartCoroutine(Sequence(todo3));
+                        StartCoroutine(Sequence(pourSteps));
                         return null;
                     });
                     todo.Add(_ =>
@@ -499,56 +498,56 @@ namespace AI
                         StartCoroutine(Sequence(new List<Func<Component, WaitUntil>>(){
                             _ =>
                             {
-                                List<Func<Component, WaitUntil>> todo3 = new List<Func<Component, WaitUntil>>();
-                                todo3.Add(_ =>
+                                List<Func<Component, WaitUntil>> chopSteps = new List<Func<Component, WaitUntil>>();
+                                chopSteps.Add(_ =>
                                 {
                                     StartCoroutine(Pick(dispenser.GetComponent<Objects.SnapToSurface>()));
                                     return null;
                                 });
                                 Objects.SnapToSurface board = SpawnSurface(0, 1).GetComponentInChildren<Objects.SnapToSurface>(); //get the plank
-                                todo3.Add(_ =>
+                                chopSteps.Add(_ =>
                                 {
                                     StartCoroutine(Drop(board));
                                     return null;
                                 });
-                                todo3.Add(_ =>
+                                chopSteps.Add(_ =>
                                 {
                                     StartCoroutine(Use());
                                     return null;
                                 });
-                                todo3.Add(_ =>
+                                chopSteps.Add(_ =>
                                 {
                                     StartCoroutine(Pick(board));
                                     return null;
                                 });
-                                todo3.Add(_ =>
+                                chopSteps.Add(_ =>
                                 {
                                     StartCoroutine(Drop(workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>()));
                                     return null;
                                 });
-                                todo3.Add(_ =>
+                                chopSteps.Add(_ =>
                                 {
                                     StartCoroutine(Pick(workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>()));
                                     return null;
                                 });
-                                StartCoroutine(Sequence(todo3));
+                                StartCoroutine(Sequence(chopSteps));
                                 return null;
                             },
                             _ =>
                             {
-                                List<Func<Component, WaitUntil>> todo4 = new List<Func<Component, WaitUntil>>();
+                                List<Func<Component, WaitUntil>> grindSteps = new List<Func<Component, WaitUntil>>();
                                 Objects.SnapToSurface pilon = SpawnSurface(0, 5).GetComponentInChildren<Objects.SnapToSurface>(); //Drop pilon
-                                todo4.Add(_ =>
+                                grindSteps.Add(_ =>
                                 {
                                     StartCoroutine(Drop(pilon));
                                     return null;
                                 });
-                                todo4.Add(_ =>
+                                grindSteps.Add(_ =>
                                 {
                                     StartCoroutine(Use());
                                     return null;
                                 });
-                                StartCoroutine(Sequence(todo4));
+                                StartCoroutine(Sequence(grindSteps));
                                 return null;
                             }
                         }));
@@ -567,19 +566,19 @@ namespace AI
                 {
                     todo.Add(_ =>
                     {
-                        List<Func<Component, WaitUntil>> todo3 = new List<Func<Component, WaitUntil>>();
-                        todo3.Add(_ =>
+                        List<Func<Component, WaitUntil>> grindSteps = new List<Func<Component, WaitUntil>>();
+                        grindSteps.Add(_ =>
                         {
                             StartCoroutine(Pick(dispenser.GetComponent<Objects.SnapToSurface>()));
                             return null;
                         });
                         Objects.SnapToSurface pilon = SpawnSurface(0, 5).GetComponentInChildren<Objects.SnapToSurface>(); //Drop pilon
-                        todo3.Add(_ =>
+                        grindSteps.Add(_ =>
                         {
                             StartCoroutine(Drop(pilon));
                             return null;
                         });
-                        todo3.Add(_ =>
+                        grindSteps.Add(_ =>
                         {
                             StartCoroutine(Use());
                             return null;
@@ -589,17 +588,17 @@ namespace AI
                         if (!workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>().objHeld)
                         {
                             Objects.SnapToSurface glass = SpawnSurface(1, 4).GetComponentInChildren<Objects.SnapToSurface>(); //get the glass
-                            todo3.Add(_ =>
+                            grindSteps.Add(_ =>
                             {
                                 StartCoroutine(Pick(glass));
                                 return null;
                             });
-                            todo3.Add(_ =>
+                            grindSteps.Add(_ =>
                             {
                                 StartCoroutine(Pick(workSurfaceTransform[0].GetChild(0).GetComponentInChildren<SnapToSurface>()));
                                 return null;
                             });
-                            todo3.Add(_ =>
+                            grindSteps.Add(_ =>
                             {
                                 StartCoroutine(Drop(glass));
                                 return null;
@@ -607,23 +606,23 @@ namespace AI
                         }
                         else
                         {
-                            todo3.Add(_ =>
+                            grindSteps.Add(_ =>
                             {
                                 StartCoroutine(Pick(workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>()));
                                 return null;
                             });
-                            todo3.Add(_ =>
+                            grindSteps.Add(_ =>
                             {
                                 StartCoroutine(Pick(workSurfaceTransform[0].GetChild(0).GetComponentInChildren<SnapToSurface>()));
                                 return null;
                             });
-                            todo3.Add(_ =>
+                            grindSteps.Add(_ =>
                             {
                                 StartCoroutine(Drop(workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>()));
                                 return null;
                             });
                         }
-                        StartCoroutine(Sequence(todo3));
+                        StartCoroutine(Sequence(grindSteps));
                         return null;
                     });
                     todo.Add(_ =>
@@ -662,29 +661,29 @@ namespace AI
                 {
                     todo.Add(_ =>
                     {
-                        List<Func<Component, WaitUntil>> todo2 = new List<Func<Component, WaitUntil>>();
+                        List<Func<Component, WaitUntil>> chopSteps = new List<Func<Component, WaitUntil>>();
                         Objects.SnapToSurface board = SpawnSurface(0, 1).GetComponentInChildren<Objects.SnapToSurface>(); //get the plank and place it
-                        todo2.Add(_ =>
+                        chopSteps.Add(_ =>
                         {
                             StartCoroutine(Drop(board));
                             return null;
                         });
-                        todo2.Add(_ =>
+                        chopSteps.Add(_ =>
                         {
                             StartCoroutine(Use());    
                             return null;
                         });
-                        todo2.Add(_ =>
+                        chopSteps.Add(_ =>
                         {
                             StartCoroutine(Pick(board));
                             return null;
                         });
-                        todo2.Add(_ =>
+                        chopSteps.Add(_ =>
                         {
                             StartCoroutine(Drop(workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>()));
                             return null;
                         });
-                        StartCoroutine(Sequence(todo2));
+                        StartCoroutine(Sequence(chopSteps));
                         return null;
                     });
                 }
@@ -695,29 +694,29 @@ namespace AI
                 {
                     todo.Add(_ =>
                     {
-                        List<Func<Component, WaitUntil>> todo2 = new List<Func<Component, WaitUntil>>();
+                        List<Func<Component, WaitUntil>> cookSteps = new List<Func<Component, WaitUntil>>();
                         Objects.SnapToSurface pan = SpawnSurface(0, 2).GetComponentInChildren<Objects.SnapToSurface>().transform.GetChild(0).GetComponentInChildren<Objects.SnapToSurface>(); //get the pan and place it
-                        todo2.Add(_ =>
+                        cookSteps.Add(_ =>
                         {
                             StartCoroutine(Drop(pan));
                             return null;
                         });
-                        todo2.Add(_ =>
+                        cookSteps.Add(_ =>
                         {
                             StartCoroutine(Cook(pan));
                             return null;
                         });
-                        todo2.Add(_ =>
+                        cookSteps.Add(_ =>
                         {
                             StartCoroutine(Drop(workSurfaceTransform[1].GetChild(0).GetComponentInChildren<SnapToSurface>()));
                             return null;
                         });
-                        todo2.Add(_ =>
+                        cookSteps.Add(_ =>
                         {
                             StartCoroutine(Drop(workSurfaceTransform[0].GetChild(0).GetComponentInChildren<SnapToSurface>()));
                             return null;
                         });
-                        StartCoroutine(Sequence(todo2));
+                        StartCoroutine(Sequence(cookSteps));
                         return null;
                     });
                 }
