@@ -61,22 +61,22 @@ namespace Exemples
         {
             var data = new MyCustomSerialization();
 
-            var temp = new int[6];
-            for (var i = 0; i < temp.Length * 4; i += 4)
+            var values = new int[6];
+            for (var i = 0; i < values.Length * 4; i += 4)
             {
-                var temp1 = new byte[4];
-                Array.Copy(bytes, i, temp1, 0, 4);
+                var fieldBytes = new byte[4];
+                Array.Copy(bytes, i, fieldBytes, 0, 4);
                 if (BitConverter.IsLittleEndian)
-                    Array.Reverse(temp1);
-                temp[i / 4] = BitConverter.ToInt32(temp1, 0);
+                    Array.Reverse(fieldBytes);
+                values[i / 4] = BitConverter.ToInt32(fieldBytes, 0);
             }
 
-            data.timerMinutes = temp[0];
-            data.timerSeconds = temp[1];
-            data.randomOrder = temp [2];
-            data.randomOrderId = temp[3];
-            data.score = temp[4];
-            data.removeAtIndexInOrderList = temp[5];
+            data.timerMinutes = values[0];
+            data.timerSeconds = values[1];
+            data.randomOrder = values [2];
+            data.randomOrderId = values[3];
+            data.score = values[4];
+            data.removeAtIndexInOrderList = values[5];
 
             return data;
         }
