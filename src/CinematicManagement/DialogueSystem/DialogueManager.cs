@@ -20,7 +20,7 @@ namespace CinematicManagement.DialogueSystem
         private readonly List<string> _currNameKeys = new List<string>();
         
         // Custom bound actions
-        private Dictionary<string, Func<bool>> _dictionary;
+        private Dictionary<string, Func<bool>> _actions;
         
         [SerializeField] private CinematicManager cm;
         [SerializeField] private Transform choiceBox;
@@ -42,7 +42,7 @@ namespace CinematicManagement.DialogueSystem
             // A dialogue key names an action as '*' plus the entry name, for example
             // "*lvl1-start_game". An unknown name throws KeyNotFoundException. Return values are
             // ignored.
-            Dictionary<string,Func<bool>> dictionary = new Dictionary<string,Func<bool>> {
+            _actions = new Dictionary<string,Func<bool>> {
                 {"lvl1-get_drink",() => {
                     // Turns the barman -180 degrees about Y over one second. give_drink turns him
                     // back by the same amount.
@@ -73,7 +73,6 @@ namespace CinematicManagement.DialogueSystem
                     return true;
                 }}
             };
-            _dictionary = dictionary;
         }
         #endregion
 
@@ -100,17 +99,17 @@ namespace CinematicManagement.DialogueSystem
             // Register new dialogue
             _dialogue = newDialogue;
             // Register local dialogue keys
-            foreach (var dialogue in newDialogue.dialogueKeys)
+            foreach (var key in newDialogue.dialogueKeys)
             {
                 // Keys are appended to any left over. The callers here reach this only once the
                 // lists are empty.
-                _currDialogueKeys.Add(dialogue);
+                _currDialogueKeys.Add(key);
             }
 
             // Register local name keys
-            foreach (var nameOption in newDialogue.namePerKey)
+            foreach (var nameKey in newDialogue.namePerKey)
             {
-                _currNameKeys.Add(nameOption);
+                _currNameKeys.Add(nameKey);
             }
 
             // Display first sentence
@@ -172,26 +171,26 @@ namespace CinematicManagement.DialogueSystem
             }
 
             // Speaker names pair with sentences by position.
-            var name = _currNameKeys[0];
-            var dialogue = _currDialogueKeys[0];
+            var speaker = _currNameKeys[0];
+            var key = _currDialogueKeys[0];
 
             // Check if it's an action
-            if (string.IsNullOrEmpty(name) && dialogue[0] == '*')
+            if (string.IsNullOrEmpty(speaker) && key[0] == '*')
             {
                 // An action runs at once and shows nothing, so the next Space press moves on.
-                var substring = dialogue.Substring(1);
-                _dictionary[substring]();
+                var actionName = key.Substring(1);
+                _actions[actionName]();
                 // Remove takes the first equal string, which is index 0 here.
-                _currDialogueKeys.Remove(dialogue);
+                _currDialogueKeys.Remove(key);
                 _currNameKeys.RemoveAt(0);
                 return;
             }
 
-            _currDialogueKeys.Remove(dialogue);
+            _currDialogueKeys.Remove(key);
             _currNameKeys.RemoveAt(0);
             // Names are shown as written. Only the sentence is localised.
-            nameBox.text = name;
-            dialogueBox.text = LocalizationTools.LocalisationSystem.GetLocalisedValue(dialogue);
+            nameBox.text = speaker;
+            dialogueBox.text = LocalizationTools.LocalisationSystem.GetLocalisedValue(key);
         }
     }
 }
