@@ -13,7 +13,7 @@ namespace MainMenu
         /// Index of the selected level. It is shared by the icon, name and both description lists,
         /// so all four lists must be the same length.
         /// </summary>
-        private int _i;
+        private int _levelIndex;
 
         [SerializeField] private List<Sprite>          levelIcons;
         [SerializeField] private List<string>          levelText;
@@ -31,10 +31,10 @@ namespace MainMenu
 
         public void Start()
         {
-            buttonText.text          = "Play " + levelText[_i];
-            levelIconDisplay.sprite  = levelIcons[_i];
+            buttonText.text          = "Play " + levelText[_levelIndex];
+            levelIconDisplay.sprite  = levelIcons[_levelIndex];
             // The English description is shown at start, whatever language is currently set.
-            descriptionText.text     = levelDescriptionEN[_i];
+            descriptionText.text     = levelDescriptionEN[_levelIndex];
         }
 
         public void ChangeLanguage()
@@ -44,11 +44,11 @@ namespace MainMenu
             switch (LocalisationSystem.language)
             {
                 case LocalisationSystem.Language.English:
-                    descriptionText.text        = levelDescriptionFR[_i];
+                    descriptionText.text        = levelDescriptionFR[_levelIndex];
                     LocalisationSystem.language = LocalisationSystem.Language.French;
                     break;
                 case LocalisationSystem.Language.French:
-                    descriptionText.text        = levelDescriptionEN[_i];
+                    descriptionText.text        = levelDescriptionEN[_levelIndex];
                     LocalisationSystem.language = LocalisationSystem.Language.English;
                     break;
             }
@@ -60,22 +60,22 @@ namespace MainMenu
         {
             // i is a step, normally -1 or +1. The arrow buttons are disabled at the first and last
             // level so the index stays in range.
-            _i                      += i;
-            left.interactable       =  _i != 0;
-            right.interactable      =  _i != levelIcons.Count - 1;
-            levelIconDisplay.sprite =  levelIcons[_i];
-            textDisplay.text        =  levelText[_i];
-            buttonText.text         =  "Play " + levelText[_i];
+            _levelIndex             += i;
+            left.interactable       =  _levelIndex != 0;
+            right.interactable      =  _levelIndex != levelIcons.Count - 1;
+            levelIconDisplay.sprite =  levelIcons[_levelIndex];
+            textDisplay.text        =  levelText[_levelIndex];
+            buttonText.text         =  "Play " + levelText[_levelIndex];
             descriptionText.text    =  LocalisationSystem.language == LocalisationSystem.Language.English 
-                                                  ? levelDescriptionEN[_i] : levelDescriptionFR[_i];
+                                                  ? levelDescriptionEN[_levelIndex] : levelDescriptionFR[_levelIndex];
         }
         
         public void PlaySingleGame()
         {
-            buttonText.text = "Loading " + levelText[_i];
+            buttonText.text = "Loading " + levelText[_levelIndex];
             // The scene loaded is the level name followed by " (Intro)", so a scene with that
             // exact name must exist.
-            SceneManager.LoadScene(levelText[_i] + " (Intro)");
+            SceneManager.LoadScene(levelText[_levelIndex] + " (Intro)");
         }
     }
 }
