@@ -16,7 +16,7 @@ namespace Lobby
         {
             _roomsCanvases      = canvases;
             // Both child menus receive the same canvases reference.
-            createRoomMenu.Initialized(canvases);
+            createRoomMenu.Initialize(canvases);
             roomListingMenu.Initialize(canvases);
         }
     }

@@ -22,7 +22,7 @@ namespace Lobby
 
         public int                    roomType;
 
-        public void Initialized(RoomsCanvases canvases)
+        public void Initialize(RoomsCanvases canvases)
         {
             _roomsCanvases       = canvases;
         }

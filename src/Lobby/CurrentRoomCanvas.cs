@@ -17,7 +17,7 @@ namespace Lobby
         /// </summary>
         public LeaveRoomMenu LeaveRoomMenu => leaveRoomMenu;
 
-        public void Initialized(RoomsCanvases canvases)
+        public void Initialize(RoomsCanvases canvases)
         {
             _roomsCanvases       = canvases;
             playerListingMenu.Initialize(canvases);

@@ -27,7 +27,7 @@ namespace Lobby
         public void Initialize()
         {
             createOrJoinRoomCanvas.Initialize(this);
-            CurrentRoomCanvas.Initialized(this);
+            CurrentRoomCanvas.Initialize(this);
         }
 
         public void ToggleSettings()
