@@ -61,17 +61,17 @@ namespace Lobby
             Color.white, Color.red, Color.green, Color.blue, Color.cyan, Color.magenta, Color.yellow, Color.black
         };
 
-        private StatusManagement status;
+        private StatusManagement _status;
         
         [SerializeField]
         private LevelSelector LevelSelector;
 
         public override void OnEnable()
         {
-            status = FindObjectOfType<StatusManagement>();
+            _status = FindObjectOfType<StatusManagement>();
 
             // Assumes a room is already joined; CurrentRoom is read without a null check here.
-            status?.Lobby(
+            _status?.Lobby(
                 "Waiting for players: " +
                 PhotonNetwork.CurrentRoom.PlayerCount +
                 "/" +
@@ -165,7 +165,7 @@ namespace Lobby
                                 PhotonNetwork.CurrentRoom.MaxPlayers +
                                 ") :";
             
-            status?.Lobby(
+            _status?.Lobby(
                 "Waiting for players: " +
                 PhotonNetwork.CurrentRoom.PlayerCount +
                 "/" +
@@ -187,7 +187,7 @@ namespace Lobby
                 _listing.RemoveAt(index);
             }
             
-            status?.Lobby(
+            _status?.Lobby(
                 "Waiting for players: " +
                 PhotonNetwork.CurrentRoom.PlayerCount +
                 "/" +
@@ -247,10 +247,10 @@ namespace Lobby
                 {
                     // True when at least one player other than the master is not ready; with no
                     // other listings it is false.
-                    var playerAreReady = _listing.Where(playerState => !Equals(playerState.Player, PhotonNetwork.LocalPlayer))
+                    var anyClientNotReady = _listing.Where(playerState => !Equals(playerState.Player, PhotonNetwork.LocalPlayer))
                                                                 .Any(playerState => !playerState.ready);
 
-                    if (playerAreReady)
+                    if (anyClientNotReady)
                     {
                         readyText.text = "Waiting for Clients to be ready";
                     }
@@ -277,10 +277,10 @@ namespace Lobby
 
             if (PhotonNetwork.IsMasterClient)
             {
-                var playerAreReady = _listing.Where(playerState => !Equals(playerState.Player, PhotonNetwork.LocalPlayer))
+                var anyClientNotReady = _listing.Where(playerState => !Equals(playerState.Player, PhotonNetwork.LocalPlayer))
                                                                 .Any(playerState => !playerState.ready);
                 
-                if(playerAreReady) return;
+                if(anyClientNotReady) return;
 
                 PhotonNetwork.CurrentRoom.IsOpen = false;
                 PhotonNetwork.CurrentRoom.IsVisible = false;
@@ -295,7 +295,7 @@ namespace Lobby
                 SetReady(!_ready);
                 // Sent via the server to all, so every client, this one included, applies the
                 // change in the same order.
-                base.photonView.RPC("RPC_ChangeReadyState", RpcTarget.AllViaServer, PhotonNetwork.LocalPlayer, _ready);
+                photonView.RPC("RPC_ChangeReadyState", RpcTarget.AllViaServer, PhotonNetwork.LocalPlayer, _ready);
             }
         }
 
