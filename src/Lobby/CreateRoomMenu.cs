@@ -32,15 +32,15 @@ namespace Lobby
             if(!PhotonNetwork.IsConnected) return;
 
             var roomNameFinal = roomName.text;
-            bool nullString   = true;
+            bool isBlank      = true;
             for (int i = 0; i < roomNameFinal.Length - 1; i++)
             {
                 if (roomNameFinal[i] != ' ')
-                    nullString = false;
+                    isBlank = false;
             }
 
             // A blank name falls back to the player's nickname.
-            if (nullString)
+            if (isBlank)
                 roomNameFinal = PhotonNetwork.LocalPlayer.NickName;
 
             // "C0" holds the level type and is exposed to the lobby, so room lists can filter
