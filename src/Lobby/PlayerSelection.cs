@@ -24,9 +24,9 @@ namespace Lobby
         /// Step is added to the current skin; buttons are disabled at both ends so the index stays
         /// within the skins array. Replaces the shown model with the newly selected one.
         /// </summary>
-        public void ChangeSelection(int i)
+        public void ChangeSelection(int step)
         {
-            _selection += i;
+            _selection += step;
             left.interactable = _selection != 0;
             right.interactable = !(_selection == skins.Length - 1);
             // Assumes skinHolder always has exactly one child model to swap out.
