@@ -11,22 +11,22 @@ namespace RichPresence
     {
 
         public string Level;
-        private StatusManagement Discord;
+        private StatusManagement _status;
         public bool Intro;
         
         private void Start()
         {
-            Discord = FindObjectOfType<StatusManagement>();
-            if (!Discord)
+            _status = FindObjectOfType<StatusManagement>();
+            if (!_status)
             {
                 // With no manager present, for example after a failed Discord init, this component
                 // removes itself and sends nothing.
                 Destroy(this);
             }
             
-            if (Discord)
+            if (_status)
             {
-                Discord.PostGame(Level, "In the intro scene");
+                _status.PostGame(Level, "In the intro scene");
             }
         }
     }
