@@ -87,19 +87,19 @@ namespace GameManagement
 
         public void MainMenu()
         {
-            var mm = FindObjectOfType<MusicManagement>();
-            if (mm && !mm.IsLite)
+            var musicManagement = FindObjectOfType<MusicManagement>();
+            if (musicManagement && !musicManagement.IsLite)
             {
-                mm.FullTransition(Mainmusic);
+                musicManagement.FullTransition(Mainmusic);
                 // The music source is kept across the scene load so the transition can keep
                 // playing.
                 DontDestroyOnLoad(Mainmusic);
             }
 
-            var sm = FindObjectOfType<RichPresence.StatusManagement>();
-            if (sm)
+            var status = FindObjectOfType<RichPresence.StatusManagement>();
+            if (status)
             {
-                sm.MainMenu();
+                status.MainMenu();
             }
             SceneManager.LoadScene(0);
         }
