@@ -137,10 +137,9 @@ namespace RichPresence
             if (resetTimer)
             {
                 var elapsedSeconds = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                long timestamp = (long) elapsedSeconds.TotalSeconds;
                 // Stored in the field rather than a local so later calls with resetTimer false can
                 // reuse it.
-                this.timestamp = timestamp;
+                timestamp = (long) elapsedSeconds.TotalSeconds;
             }
             
             if (waitingForPlayers)
@@ -151,7 +150,7 @@ namespace RichPresence
                     State = state,
                     Timestamps =
                     {
-                        Start = this.timestamp,
+                        Start = timestamp,
                     },
                     Assets =
                     {
