@@ -87,9 +87,9 @@ namespace Objects {
             
             // If it is not spawned by player, display ingredients
             if (holder.name != "ObjectSpawner") {
-                foreach (var foodRecipe in foodProperties.ingredientsList) {
-                    if (GameManager.Instance.ingredients.ContainsKey(foodRecipe)) {
-                        Sprite ingredientImage = GameManager.Instance.ingredients[foodRecipe];
+                foreach (var ingredient in foodProperties.ingredientsList) {
+                    if (GameManager.Instance.ingredients.ContainsKey(ingredient)) {
+                        Sprite ingredientImage = GameManager.Instance.ingredients[ingredient];
                         Instantiate(ingredientsPrefab, ingredientsDisplay).GetComponent<Image>().sprite = ingredientImage;
                     }
                 }
@@ -126,7 +126,7 @@ namespace Objects {
                 surface.objHeld = displayedObject;
                 
                 // If the food health is -2, put the surface below on fire
-                if ((int) _objectHealth == -2 && holder.transform.parent.parent.TryGetComponent(out SnapToSurface parentHolder))
+                if ((int) _objectHealth == FoodProperties.Healths.Broken && holder.transform.parent.parent.TryGetComponent(out SnapToSurface parentHolder))
                 {
                     // Offline always, online only on the master, so the fire starts once.
                     if ((isInServer && PhotonNetwork.IsMasterClient) || !isInServer)
@@ -150,10 +150,10 @@ namespace Objects {
             if (isInServer)
             {
                 // In this scenario we know the server is a multiplayer one, so we need to update using a RPC
-                float tempHealth = _objectHealth - amount;
+                float newHealth = _objectHealth - amount;
                 // Online the new value goes out by RPC, and every client, this one included,
                 // applies it in RPC_SendCurrentHealth.
-                photonView.RPC("RPC_SendCurrentHealth", RpcTarget.AllViaServer, tempHealth);
+                photonView.RPC("RPC_SendCurrentHealth", RpcTarget.AllViaServer, newHealth);
             }
             else
             {
@@ -197,16 +197,16 @@ namespace Objects {
             }
             else if (displayedObject.layer == 10)
             {
-                SinkScript otherObject = holder.GetComponent<SinkScript>();
-                otherObject.SpawnObject();
+                SinkScript sink = holder.GetComponent<SinkScript>();
+                sink.SpawnObject();
 
                 SnapToSurface holderSurface = holder.GetComponent<SnapToSurface>();
                 
                 // With plates still waiting, this plate resets to full health for the next wash;
                 // when none are left it is taken away.
-                if (otherObject.amountOfPlates > 0)
+                if (sink.amountOfPlates > 0)
                 {
-                    otherObject.amountOfPlates -= 1;
+                    sink.amountOfPlates -= 1;
                     _objectHealth = foodProperties.health;
                     healthBar.gameObject.SetActive(false);
                 }
