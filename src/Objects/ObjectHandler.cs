@@ -109,19 +109,19 @@ namespace Objects
                 localTransform.localRotation = Quaternion.identity;
                 // Defaults to zero, so the extinguisher sits exactly on a holder that is a
                 // surface.
-                var newPosition = new Vector3();;
+                var offset = new Vector3();
                 
                 // move the position of the extinguisher if there's no surfaceScript
                 if (!extinguisher.holder.TryGetComponent(out SnapToSurface _))
                 {
                     // When held by anything other than a surface, the extinguisher is lowered half
                     // a unit below the holder.
-                    newPosition = new Vector3(0, -0.5f, 0);
+                    offset = new Vector3(0, -0.5f, 0);
                 }
                     
                 // A world position is used, so the result does not depend on the wrapper's current
                 // parent.
-                localTransform.position = extinguisher.holder.transform.position + newPosition;
+                localTransform.position = extinguisher.holder.transform.position + offset;
             }
             
             // Foodobject
@@ -250,11 +250,11 @@ namespace Objects
         /// on every receiver, or Find returns null and this throws.
         /// </summary>
         [PunRPC]
-        public void RPC_ChangeParentOverNetwork(int viewID, bool isFoodObject)
+        public void RPC_ChangeParentOverNetwork(int viewID, bool keepParent)
         {
             // Looks the view ID up on the receiving client and hands the real object to the local
             // method.
-            ChangeParentOverNetwork(PhotonView.Find(viewID).gameObject, isFoodObject);
+            ChangeParentOverNetwork(PhotonView.Find(viewID).gameObject, keepParent);
         }
         
         
@@ -262,17 +262,17 @@ namespace Objects
         /// Changes the parent of the object for all the clients
         /// </summary>
         /// <param name="parentObject"> The new parent of the object</param>
-        /// <param name="isFoodObject"> If true, the object keeps its current parent</param>
-        public void ChangeParentOverNetwork(GameObject parentObject, bool isFoodObject)
+        /// <param name="keepParent"> If true, the object keeps its current parent</param>
+        public void ChangeParentOverNetwork(GameObject parentObject, bool keepParent)
         {
             // Return if there's no rigidbody attached
-            if (!TryGetComponent(out Rigidbody cRb)) return;
+            if (!TryGetComponent(out Rigidbody rb)) return;
             
             // Set the physics values if there's an rigidbody
-            cRb.velocity = Vector3.zero;
+            rb.velocity = Vector3.zero;
             // Movement is zeroed before the teleport so no leftover physics moves the object after
             // it is reparented.
-            cRb.angularVelocity = Vector3.zero;
+            rb.angularVelocity = Vector3.zero;
 
             // The world origin is only a starting point; RPC_UpdatePosition at the end moves the
             // object onto its holder.
@@ -282,13 +282,13 @@ namespace Objects
             
             // Frozen and kinematic while held, so the holder's movement carries the object instead
             // of physics.
-            cRb.constraints = RigidbodyConstraints.FreezeRotation |  RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezePositionX;
+            rb.constraints = RigidbodyConstraints.FreezeRotation |  RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezePositionX;
             // RPC_RemoveParentOverNetwork switches this back off.
-            cRb.isKinematic = true;
+            rb.isKinematic = true;
 
-            // With isFoodObject true the current parent is kept, and every lookup below uses that
+            // With keepParent true the current parent is kept, and every lookup below uses that
             // existing parent.
-            if (!isFoodObject)
+            if (!keepParent)
             {
                 // From this point transform.parent is the new holder, and the reference updates
                 // below depend on that.
@@ -314,10 +314,10 @@ namespace Objects
                     foodObject.holder = transform.parent.gameObject;
                 }
                 
-                if (transform.GetChild(0).TryGetComponent(out SnapToSurface holderSurface))
+                if (transform.GetChild(0).TryGetComponent(out SnapToSurface carriedSurface))
                 {
                     // A surface being carried records who carries it.
-                    holderSurface.holder = transform.parent.gameObject;
+                    carriedSurface.holder = transform.parent.gameObject;
                 }
                 
                 // The extinguisher component is read from the wrapper itself, not from its child.
@@ -336,13 +336,13 @@ namespace Objects
             }            
             
             // When the new parent is a surface, that surface now holds this wrapper.
-            if (transform.parent.TryGetComponent(out SnapToSurface surface1))
+            if (transform.parent.TryGetComponent(out SnapToSurface parentSurface))
             {
                 // A movable surface switches off the wrapper's collider so the wrapper does not
                 // trigger a new snap.
-                surface1.objHeld = gameObject;
+                parentSurface.objHeld = gameObject;
                 // if the surface is moveable disable its collider
-                if (surface1.isMoveableSurface)
+                if (parentSurface.isMoveableSurface)
                     GetComponent<Collider>().enabled = false;
             }
             
@@ -397,9 +397,8 @@ namespace Objects
             // call.
             if (snapToSurfaceId != -1)
             {
-                // The local variable name is reused here, but it holds a surface view.
-                PhotonView playerPhotonView = PhotonView.Find(snapToSurfaceId);
-                playerPhotonView.GetComponent<SnapToSurface>().objHeld = null;
+                PhotonView surfacePhotonView = PhotonView.Find(snapToSurfaceId);
+                surfacePhotonView.GetComponent<SnapToSurface>().objHeld = null;
             }
 
         }
