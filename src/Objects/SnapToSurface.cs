@@ -49,19 +49,19 @@ namespace Objects
                 isMoveableSurface = true;
             }
 
-            if (TryGetComponent(out TrashScript script))
+            if (TryGetComponent(out TrashScript trashScript))
             {
-                trashCan = script;
+                trashCan = trashScript;
             }
 
-            if (TryGetComponent(out SinkScript script1))
+            if (TryGetComponent(out SinkScript sinkScript))
             {
-                sink = script1;
+                sink = sinkScript;
             }
 
-            if (TryGetComponent(out PassSurfaceScript script2))
+            if (TryGetComponent(out PassSurfaceScript passSurfaceScript))
             {
-                passSurface = script2;
+                passSurface = passSurfaceScript;
             }
         }
 
@@ -97,7 +97,7 @@ namespace Objects
         /// Returns the first recipe of the held food that lists the dropped food as an ingredient,
         /// together with that recipe's result.
         /// </summary>
-        private (bool, FoodProperties x) CanCombine(GameObject obj)
+        private (bool, FoodProperties result) CanCombine(GameObject obj)
         {
             if (!objHeld) 
             {
@@ -308,15 +308,15 @@ namespace Objects
                 if (obj.transform.childCount > 0 && 
                     obj.transform.GetChild(0).name == "MoveablePlaceHolder")
                 {
-                    var scriptHolder = obj.transform.GetChild(0).GetComponent<SnapToSurface>();
-                    var moveableSurfaceObject = scriptHolder.objHeld;
+                    var container = obj.transform.GetChild(0).GetComponent<SnapToSurface>();
+                    var contents = container.objHeld;
                     
-                    if (!moveableSurfaceObject) return;
+                    if (!contents) return;
                     // The container's reference is cleared before its contents are destroyed, so
                     // only the contents are binned and the container stays in hand.
-                    scriptHolder.objHeld = null;
+                    container.objHeld = null;
                     
-                    trashCan.TrashObject(moveableSurfaceObject);
+                    trashCan.TrashObject(contents);
                     return;
                 }
 
@@ -354,8 +354,8 @@ namespace Objects
                     return;
                 }
                 
-                var (item1, item2) = CanCombine(obj);
-                if (!item1) return;
+                var (canCombine, result) = CanCombine(obj);
+                if (!canCombine) return;
                 
                 if (isInServer)
                 {
@@ -368,7 +368,7 @@ namespace Objects
                 
                 // The dropped item is destroyed first, then the held food is swapped for the
                 // recipe result.
-                objHeld.GetComponentInChildren<FoodObject>().SwapWithObject(item2);
+                objHeld.GetComponentInChildren<FoodObject>().SwapWithObject(result);
             }
             else
             {
