@@ -22,7 +22,7 @@ namespace Objects
         /// Cached in Start, but the network branch of SpawnObject looks the PhotonView up again
         /// instead of using this field.
         /// </summary>
-        private PhotonView   photonView;
+        private PhotonView   _photonView;
 
         // SinkScript Attributes
         [Header("SinkScript Attributes")]
@@ -57,7 +57,7 @@ namespace Objects
         private void Start()
         {
             _surface   = GetComponent<SnapToSurface>();
-            photonView = GetComponent<PhotonView>();
+            _photonView = GetComponent<PhotonView>();
         }
 
         /// <summary>
@@ -114,9 +114,9 @@ namespace Objects
         private void RPC_InitPlate()
         {
             // The new plate is the last child of plateSurface; the sink's own surface is not it.
-            var scriptHolder = plateSurface.transform.GetChild(plateSurface.transform.childCount - 1).GetComponentInChildren<SnapToSurface>();
-                scriptHolder.holder     = plateSurface;
-                scriptHolder.isInServer = true;
+            var newPlate = plateSurface.transform.GetChild(plateSurface.transform.childCount - 1).GetComponentInChildren<SnapToSurface>();
+                newPlate.holder     = plateSurface;
+                newPlate.isInServer = true;
         }
 
         /// <summary>
