@@ -175,7 +175,7 @@ namespace Objects
            if (_isOnServer)
            {
                // Every client must have a PhotonView, or this throws.
-               int[] clientIds = clients.Select(relativeGo => relativeGo.GetComponent<PhotonView>().ViewID).ToArray();
+               int[] clientIds = clients.Select(client => client.GetComponent<PhotonView>().ViewID).ToArray();
                
                // AllViaServer runs the setup on the sender too.
                GetComponent<PhotonView>().RPC("RPC_AddClientsOnServer", RpcTarget.AllViaServer, clientIds);
@@ -246,12 +246,12 @@ namespace Objects
             // give the clients their relatives
             var relativeClient1 = _clientsSeated[0].GetComponent<PhotonView>();
             // The first guest is sent as its own only relative to begin with.
-            var array = new []
+            var firstClientOnly = new []
             {
                 _clientsSeated[0].GetComponent<PhotonView>().ViewID
             };
             // State number 1 is sent together with the relative list.
-            relativeClient1.RPC("RPC_UpdateRelative", RpcTarget.AllViaServer, array);
+            relativeClient1.RPC("RPC_UpdateRelative", RpcTarget.AllViaServer, firstClientOnly);
             // Only the master sends these; every client then receives them.
             relativeClient1.RPC("RPC_UpdateState", RpcTarget.AllViaServer, 1);
             
@@ -443,10 +443,10 @@ namespace Objects
             if (!tableOrder) return false;
            
             // The item passed is a wrapper, and the food is its first child.
-            if (foodObject.transform.childCount > 0 && foodObject.transform.GetChild(0).TryGetComponent(out FoodObject childfoodObject))
+            if (foodObject.transform.childCount > 0 && foodObject.transform.GetChild(0).TryGetComponent(out FoodObject childFoodObject))
             {
                 // Compared by reference: it must be the same foodProperties asset.
-                if (childfoodObject.foodProperties == tableOrder.food)
+                if (childFoodObject.foodProperties == tableOrder.food)
                 {
                     // complete order
                     if (_isOnServer)
@@ -493,12 +493,12 @@ namespace Objects
                         if (_isOnServer)
                         {
                             // holder.transform.parent is what gets removed, not the food itself.
-                            MasterManager.NetworkDestroy(childfoodObject.holder.transform.parent.gameObject);
+                            MasterManager.NetworkDestroy(childFoodObject.holder.transform.parent.gameObject);
                         }
                         else
                         {
                             // Offline the same object is destroyed locally.
-                            Destroy(childfoodObject.holder.transform.parent.gameObject);
+                            Destroy(childFoodObject.holder.transform.parent.gameObject);
                         }
 
                         // Resets the table and spawns a dirty plate.
@@ -681,11 +681,11 @@ namespace Objects
         private void RPC_SpawnPlate()
         {
             // generate a new plate on the table
-            GameObject newObject = _mainTable.foodObjectPrefab;
+            GameObject platePrefab = _mainTable.foodObjectPrefab;
                     
             // The type is set afterwards over the network, because the plate is spawned without
             // one.
-            MasterManager.NetworkInstantiateSceneObjects(GetComponent<PhotonView>().ViewID, newObject, transform.position, Quaternion.identity);
+            MasterManager.NetworkInstantiateSceneObjects(GetComponent<PhotonView>().ViewID, platePrefab, transform.position, Quaternion.identity);
 
             // The dirty type is sent as an index into inGameFoodProperties, which every client
             // must hold in the same order.
