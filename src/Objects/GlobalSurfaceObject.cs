@@ -144,11 +144,11 @@ namespace Objects {
 
                 // Next with zero gives 0, which then fails the bounds check, so an empty list
                 // starts no fire.
-                var fireID = _rnd.Next(touchingSurfaces.Count);
+                var fireIndex = _rnd.Next(touchingSurfaces.Count);
                 
                 // Randomizing which surface will be set on fire.
-                if (fireID < touchingSurfaces.Count && touchingSurfaces[fireID])
-                        touchingSurfaces[fireID].PutOnFire();
+                if (fireIndex < touchingSurfaces.Count && touchingSurfaces[fireIndex])
+                        touchingSurfaces[fireIndex].PutOnFire();
             }
 
             // Starts itself again, so spreading goes on until PutOffFire stops the coroutines.
