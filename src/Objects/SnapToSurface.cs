@@ -243,7 +243,7 @@ namespace Objects
                 return false;
             }
 
-            if (TryGetComponent(out UseObject use))
+            if (TryGetComponent(out UseObject _))
             {
                 // Surfaces that are used, such as boards and pans, refuse containers and moveable
                 // holders.
