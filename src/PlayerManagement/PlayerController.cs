@@ -361,11 +361,11 @@ namespace PlayerManagement
 
                                 if (!objHeldAsSnap.objHeld) return;
 
-                                GameObject objHeldOnShaker = objHeldAsSnap.objHeld;
-                                if (!shakerSnap.CanDropOnSurface(objHeldOnShaker)) return;
+                                GameObject objOnPlaceholder = objHeldAsSnap.objHeld;
+                                if (!shakerSnap.CanDropOnSurface(objOnPlaceholder)) return;
 
                                 objHeldAsSnap.objHeld = null;
-                                shakerSnap.DropOnSurface(objHeldOnShaker);
+                                shakerSnap.DropOnSurface(objOnPlaceholder);
 
                                 return;
                             }
@@ -418,11 +418,11 @@ namespace PlayerManagement
 
                         if (_closestSurface.name == "ShakerObjectPlaceholder")//shaker only
                         {
-                            GameObject secondObjHeld = objHeldAsSnap.objHeld;
-                            if (closestSurfaceAsSnap.CanDropOnSurface(secondObjHeld))
+                            GameObject objOnPlaceholder = objHeldAsSnap.objHeld;
+                            if (closestSurfaceAsSnap.CanDropOnSurface(objOnPlaceholder))
                             {
                                 objHeldAsSnap.objHeld = null;
-                                closestSurfaceAsSnap.DropOnSurface(secondObjHeld);
+                                closestSurfaceAsSnap.DropOnSurface(objOnPlaceholder);
                                 return;
                             }
                         }
@@ -436,14 +436,14 @@ namespace PlayerManagement
                         {
                             if (surfaceSnap.objHeld)
                             {
-                                GameObject temp = surfaceSnap.objHeld;
-                                if (!objHeldAsSnap.CanDropOnSurface(temp))
+                                GameObject objOnClosestObj = surfaceSnap.objHeld;
+                                if (!objHeldAsSnap.CanDropOnSurface(objOnClosestObj))
                                 {
                                     return;
                                 }
                                 RemoveLinks();
                                 surfaceSnap.objHeld = null;
-                                objHeldAsSnap.DropOnSurface(temp);
+                                objHeldAsSnap.DropOnSurface(objOnClosestObj);
                                 return;
                             }
                         }
@@ -476,9 +476,9 @@ namespace PlayerManagement
                         // empty glass in the same way as full glasses on a carrier.
                         if (objHeld.layer == 10 || objHeld.layer == 14) return;
 
-                        GameObject temp = objHeld;
-                        if (temp.transform.childCount > 0 &&
-                            temp.transform.GetChild(0).TryGetComponent(out FoodObject fo))
+                        GameObject objToTrash = objHeld;
+                        if (objToTrash.transform.childCount > 0 &&
+                            objToTrash.transform.GetChild(0).TryGetComponent(out FoodObject fo))
                         {
                             FoodProperties fp = fo.foodProperties;
                             if (fp.name == "DirtyMoji" || fp.name == "DirtyCosmo" || fp.name == "DirtyCoca")
@@ -530,9 +530,9 @@ namespace PlayerManagement
                     {
                         // The sink only takes objects on layer 10.
                         if (objHeld.layer != 10) return;
-                        GameObject temp = objHeld;
+                        GameObject objHeldTemp = objHeld;
                         RemoveLinks();
-                        surface.DropOnSurface(temp);
+                        surface.DropOnSurface(objHeldTemp);
                         return;
                     }
 
@@ -555,24 +555,24 @@ namespace PlayerManagement
                             {
                                 if (!closestSnap.CanDropOnSurface(objHeld)) return;
 
-                                GameObject tempObjHeld = objHeld;
+                                GameObject objHeldTemp = objHeld;
                                 RemoveLinks();
-                                closestSnap.DropOnSurface(tempObjHeld);
+                                closestSnap.DropOnSurface(objHeldTemp);
                             }
                         }
 
                         //2
                         if (!surface.CanDropOnSurface(objHeld)) return;
-                        GameObject temp1 = objHeld;
+                        GameObject objForOccupiedSurface = objHeld;
                         RemoveLinks();
-                        surface.DropOnSurface(temp1);
+                        surface.DropOnSurface(objForOccupiedSurface);
                         return;
                     }
                     //3
                     if (!surface.CanDropOnSurface(objHeld)) return;
-                    GameObject temp2 = objHeld;
+                    GameObject objForFreeSurface = objHeld;
                     RemoveLinks();
-                    surface.DropOnSurface(temp2);
+                    surface.DropOnSurface(objForFreeSurface);
                     return;//laisser le return
                 }
                 //4
