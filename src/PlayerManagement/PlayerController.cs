@@ -910,7 +910,7 @@ namespace PlayerManagement
         }
 
         [PunRPC]
-        private void RPC_SwapObjectInHands(int index, int masterId)
+        private void RPC_SwapObjectInHands(int index, int playerViewId)
         {
             // Only the master client spawns the replacement. It picks the newest child of this
             // player as the spawned object, so this relies on NetworkInstantiateSceneObjects
@@ -927,11 +927,11 @@ namespace PlayerManagement
 
             // The object is handed to whichever player's ViewID was sent, not necessarily this
             // one.
-            PhotonView.Find(masterId).GetComponent<PlayerController>().PickObject(spawnedGo);
+            PhotonView.Find(playerViewId).GetComponent<PlayerController>().PickObject(spawnedGo);
         }
 
         [PunRPC]
-        private void RPC_TrashGlass(int index, int masterId)
+        private void RPC_TrashGlass(int index, int playerViewId)
         {
             if (!PhotonNetwork.IsMasterClient) return;
             Vector3 posUnderGround = new Vector3(0f, -50f, 0f);
@@ -953,7 +953,7 @@ namespace PlayerManagement
 
             GameObject spawnedGo = transform.GetChild(transform.childCount - 1).gameObject;
 
-            PhotonView.Find(masterId).GetComponent<PlayerController>().PickObject(spawnedGo);
+            PhotonView.Find(playerViewId).GetComponent<PlayerController>().PickObject(spawnedGo);
         }
 
         #endregion
@@ -970,8 +970,8 @@ namespace PlayerManagement
             onBoost = true;
             // The PhotonView found here is this player's own, so the particles are spawned on
             // every client through that view.
-            if (TryGetComponent(out PhotonView cameraPhotonView))
-                cameraPhotonView.RPC("RPC_SpawnBoost", RpcTarget.All);
+            if (TryGetComponent(out PhotonView playerPhotonView))
+                playerPhotonView.RPC("RPC_SpawnBoost", RpcTarget.All);
             else
             {
                 GameObject go = Instantiate(boostParticules, _rigidbody.transform.position, Quaternion.identity);
@@ -983,8 +983,8 @@ namespace PlayerManagement
         {
             onBoost = false;
 
-            if (TryGetComponent(out PhotonView cameraPhotonView))
-                cameraPhotonView.RPC("RPC_DespawnBoost", RpcTarget.All);
+            if (TryGetComponent(out PhotonView playerPhotonView))
+                playerPhotonView.RPC("RPC_DespawnBoost", RpcTarget.All);
             else
             {
                 // Assumes the boost particles are always child 4, which depends on the prefab
