@@ -539,7 +539,6 @@ namespace PlayerManagement
                     if (surface.objHeld)//si l'objet le plus proche est une surface occupee
                     {
                         GameObject objOnSurface = surface.objHeld;
-                        //1
                         if (objOnSurface.transform.childCount > 0 && //si l'objet sur la surface est compose d'un snaphandler
                             objOnSurface.transform.GetChild(0).TryGetComponent(out SnapToSurface closestSnap))
                         {
@@ -561,21 +560,18 @@ namespace PlayerManagement
                             }
                         }
 
-                        //2
                         if (!surface.CanDropOnSurface(objHeld)) return;
                         GameObject objForOccupiedSurface = objHeld;
                         RemoveLinks();
                         surface.DropOnSurface(objForOccupiedSurface);
                         return;
                     }
-                    //3
                     if (!surface.CanDropOnSurface(objHeld)) return;
                     GameObject objForFreeSurface = objHeld;
                     RemoveLinks();
                     surface.DropOnSurface(objForFreeSurface);
                     return;//laisser le return
                 }
-                //4
                 if (_isInServer)
                 {
                     objHeld.GetComponent<PhotonView>().RPC("RPC_RemoveParentOverNetwork", RpcTarget.All);
