@@ -24,22 +24,22 @@ namespace PlayerManagement
 
         public void GetProperties(PhotonView photonView)
         {
-            foreach (Player players in PhotonNetwork.PlayerList)
+            foreach (Player player in PhotonNetwork.PlayerList)
             {
                 // Only the owner of the given view is used, so each call adds at most one label.
-                if (!Equals(photonView.Owner, players)) continue;
-                var button = photonView.GetComponent<PlayerController>();
-                if (players.CustomProperties["Name"] is string playerName)
-                    button.Name.text = playerName;
+                if (!Equals(photonView.Owner, player)) continue;
+                var playerController = photonView.GetComponent<PlayerController>();
+                if (player.CustomProperties["Name"] is string playerName)
+                    playerController.Name.text = playerName;
                 var skins = GameManagement.GameManager.Instance.skins;
                 // Custom properties may be missing or out of range; those leave the current skin
                 // or colour as it is.
-                if (players.CustomProperties["SkinIndex"] is int skinIndex && IsInRange(skins, skinIndex))
-                    button.skin = skins[skinIndex];
-                if (players.CustomProperties["ColorIndex"] is int colorIndex && IsInRange(_colors, colorIndex))
-                    button.Name.color = _colors[colorIndex];
+                if (player.CustomProperties["SkinIndex"] is int skinIndex && IsInRange(skins, skinIndex))
+                    playerController.skin = skins[skinIndex];
+                if (player.CustomProperties["ColorIndex"] is int colorIndex && IsInRange(_colors, colorIndex))
+                    playerController.Name.color = _colors[colorIndex];
                 // Calling this again for the same view adds a duplicate transform.
-                _transforms.Add(button.Name.transform);
+                _transforms.Add(playerController.Name.transform);
             }
         }
 
