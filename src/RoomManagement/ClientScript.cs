@@ -180,7 +180,7 @@ namespace RoomManagement
 
             // View IDs are sent instead of references because RPC arguments have to be
             // serializable.
-            var relativesId = relatives.Select(relativeGo => relativeGo.GetComponent<PhotonView>().ViewID).ToArray();
+            var relativesId = relatives.Select(relative => relative.GetComponent<PhotonView>().ViewID).ToArray();
 
             foreach (var relativeClient in relatives)
                 relativeClient.GetComponent<PhotonView>().RPC("RPC_UpdateRelative", RpcTarget.AllViaServer, relativesId);
@@ -231,9 +231,9 @@ namespace RoomManagement
             // moving.
             if (!_master) return;
 
-            var component = GetComponent<NavMeshAgent>();
+            var navMeshAgent = GetComponent<NavMeshAgent>();
             
-            if (!component.isActiveAndEnabled) return;
+            if (!navMeshAgent.isActiveAndEnabled) return;
 
             // Beyond 3 units the guest walks after its master; within 3 it idles. The animator
             // flag is checked first so RPCs go out only when the walk state flips.
@@ -269,9 +269,9 @@ namespace RoomManagement
         /// </summary>
         public void ChangeState(GameObject player, PassSurfaceScript passSurface)
         {
-            var j = _possibleStates[currentState];
+            var state = _possibleStates[currentState];
 
-            switch (j)
+            switch (state)
             {
                 case State.Waiting:
                     if (player)
@@ -314,11 +314,11 @@ namespace RoomManagement
 
                     foreach (var collider in hitColliders)
                     {
-                        var scriptTableScript = collider.GetComponent<TableScript>();
+                        var tableScript = collider.GetComponent<TableScript>();
 
                         // The last empty, cleaned table in the overlap that fits the whole group wins.
-                        if (scriptTableScript.empty && scriptTableScript.cleaned && scriptTableScript.capacity >= relatives.Count)
-                            _nearestTable = scriptTableScript;
+                        if (tableScript.empty && tableScript.cleaned && tableScript.capacity >= relatives.Count)
+                            _nearestTable = tableScript;
                     }
 
                     // No table that fits: the group goes back to Waiting, movement is turned back
@@ -550,13 +550,13 @@ namespace RoomManagement
         private void FreezeClient()
         {
             _master = null;
-            var component = GetComponent<NavMeshAgent>();
+            var navMeshAgent = GetComponent<NavMeshAgent>();
             
-            if (!component.isActiveAndEnabled)
+            if (!navMeshAgent.isActiveAndEnabled)
                 return;
                 
             agent.ResetPath();
-            component.enabled = false;
+            navMeshAgent.enabled = false;
         }
 
         private void UnFreezeClient()
