@@ -48,10 +48,10 @@ namespace RoomManagement
 
         private void Start()
         {
-            if (TryGetComponent(out PhotonView probablyPhotonView))
+            if (TryGetComponent(out PhotonView photonView))
             {
                 _isInServer = true;
-                _photonView = probablyPhotonView;
+                _photonView = photonView;
             }
 
             _timer = timeBetweenNewClient;
@@ -118,14 +118,14 @@ namespace RoomManagement
         }
 
         [PunRPC]
-        private void RPC_InitializeClient(int clientInTheGroup, Vector3 pos)
+        private void RPC_InitializeClient(int clientsInGroup, Vector3 pos)
         {
             // Picks the first ClientScript under the manager; guests are moved out of it once set
             // up, so only the new one should still be there.
             var clientToSpawn = GetComponentInChildren<ClientScript>();
             clientToSpawn.transform.SetParent(spawnPoint.transform);
             clientToSpawn.isInServer = true;
-            clientToSpawn.numberOfRelatives = clientInTheGroup - 1;
+            clientToSpawn.numberOfRelatives = clientsInGroup - 1;
             clientToSpawn.spawnPoint = _emptyQueuePoints[0].gameObject;
             clientToSpawn.Initialize();
             clientToSpawn.agent.SetDestination(pos);
@@ -162,8 +162,8 @@ namespace RoomManagement
         [PunRPC]
         public void RPC_SpawnPointFree(int spawnPointFreedId)
         {
-            var spawnPoint = PhotonNetwork.GetPhotonView(spawnPointFreedId);
-            _emptyQueuePoints.Add(spawnPoint.transform);
+            var spawnPointFreed = PhotonNetwork.GetPhotonView(spawnPointFreedId);
+            _emptyQueuePoints.Add(spawnPointFreed.transform);
             --currAmountGroup;
         }
     }
