@@ -40,10 +40,10 @@ namespace RoomManagement
             // Once no pass surface holds an object, the table counts as cleaned and all its seats
             // are offered again, in their first order.
             if (cleaned) return;
-            var flag = true;
+            var allSurfacesEmpty = true;
             foreach (var passSurface in passSurfaces)
-                flag &= !passSurface.surfaceScript.objHeld;
-            cleaned = flag;
+                allSurfacesEmpty &= !passSurface.surfaceScript.objHeld;
+            cleaned = allSurfacesEmpty;
 
             if (!cleaned) return;
             _availableSeats.Clear();
