@@ -22,22 +22,22 @@ namespace ScriptableLevels
         /// </summary>
         public void OnPhotonInstantiate(PhotonMessageInfo info)
         {
-            var myData = GetComponent<PhotonView>().InstantiationData;
+            var instantiationData = GetComponent<PhotonView>().InstantiationData;
             
-            if (myData == null || myData.Length != 1) return;
+            if (instantiationData == null || instantiationData.Length != 1) return;
             
-            var dispensorView = PhotonView.Find((int) myData[0]);
+            var spawnerView = PhotonView.Find((int) instantiationData[0]);
 
-            if (!dispensorView) return;
+            if (!spawnerView) return;
 
             _isInServer = true;
             _photonView = GetComponent<PhotonView>();
 
             // The rat is parented only when the spawner object's name is exactly "RatSpawner".
             // RatManager relies on this parenting to find the new rat.
-            if (dispensorView.name == "RatSpawner")
+            if (spawnerView.name == "RatSpawner")
             {
-                transform.SetParent(dispensorView.transform);
+                transform.SetParent(spawnerView.transform);
             }
         }
         
