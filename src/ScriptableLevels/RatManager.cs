@@ -49,20 +49,20 @@ namespace ScriptableLevels
         {
             // This scans every SnapToSurface in the scene on each spawn. At most one rat spawns,
             // aimed at the first surface that qualifies.
-            var list = FindObjectsOfType<SnapToSurface>();
+            var surfaces = FindObjectsOfType<SnapToSurface>();
             
-            foreach (var item in list)
+            foreach (var surface in surfaces)
             {
                 // Only default-layer surfaces that hold something are targets. Dispensers and
                 // surfaces carried by a player are skipped.
-                if (item.gameObject.layer != 0) continue;
-                if (item.objHeld == null) continue;
-                if (item.TryGetComponent<FoodDispenser>(out _)) continue;
-                if (item.holder && item.holder.transform.parent.TryGetComponent<PlayerController>(out _)) continue;
+                if (surface.gameObject.layer != 0) continue;
+                if (surface.objHeld == null) continue;
+                if (surface.TryGetComponent<FoodDispenser>(out _)) continue;
+                if (surface.holder && surface.holder.transform.parent.TryGetComponent<PlayerController>(out _)) continue;
                 // Food is detected by a FoodObject component on the held object's first child.
-                if (item.objHeld.transform.childCount > 0)
+                if (surface.objHeld.transform.childCount > 0)
                 {
-                    if (item.objHeld.transform.GetChild(0).TryGetComponent<FoodObject>(out _))
+                    if (surface.objHeld.transform.GetChild(0).TryGetComponent<FoodObject>(out _))
                     {
                         // spawn rat con el item y que se lo lleve
 
@@ -73,12 +73,12 @@ namespace ScriptableLevels
                             // Assumes the network instantiate has already parented the new rat
                             // under this spawner as its last child, through the rat's
                             // OnPhotonInstantiate.
-                            transform.GetChild(transform.childCount - 1).GetComponent<RatScript>().Initialize(item, transform);
+                            transform.GetChild(transform.childCount - 1).GetComponent<RatScript>().Initialize(surface, transform);
                             return;
                         }
                         var rat = Instantiate(ratPrefab, transform.position,
                             Quaternion.identity).GetComponent<RatScript>();
-                        rat.Initialize(item, transform);
+                        rat.Initialize(surface, transform);
                         return;
                     }
                 }
