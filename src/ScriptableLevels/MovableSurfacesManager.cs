@@ -28,9 +28,9 @@ namespace ScriptableLevels
         {
             yield return new WaitForSeconds(seconds);
 
-            foreach (var t in surfaces)
+            foreach (var surface in surfaces)
             {
-                t.Move(speedInSeconds);
+                surface.Move(speedInSeconds);
             }
             
             var rnd = new System.Random();
