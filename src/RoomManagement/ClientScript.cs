@@ -60,14 +60,14 @@ namespace RoomManagement
             // the guest unparented and without a cached view.
             if (instantiationData == null || instantiationData.Length != 1) return;
 
-            var masterSpawnPoint = PhotonView.Find((int) instantiationData[0]);
+            var spawnerView = PhotonView.Find((int) instantiationData[0]);
 
-            if (!masterSpawnPoint) return;
+            if (!spawnerView) return;
             
             // Only objects spawned under the manager are reparented here; the group setup later
             // moves them under the queue point.
-            if (masterSpawnPoint.name == "GameManager")  // Host
-                transform.SetParent(masterSpawnPoint.transform);
+            if (spawnerView.name == "GameManager")  // Host
+                transform.SetParent(spawnerView.transform);
 
             _photonView = GetComponent<PhotonView>();
         }
