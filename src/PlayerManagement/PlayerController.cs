@@ -361,11 +361,11 @@ namespace PlayerManagement
 
                                 if (!objHeldAsSnap.objHeld) return;
 
-                                GameObject objHeldOnShaker = objHeldAsSnap.objHeld;
-                                if (!shakerSnap.CanDropOnSurface(objHeldOnShaker)) return;
+                                GameObject objOnPlaceholder = objHeldAsSnap.objHeld;
+                                if (!shakerSnap.CanDropOnSurface(objOnPlaceholder)) return;
 
                                 objHeldAsSnap.objHeld = null;
-                                shakerSnap.DropOnSurface(objHeldOnShaker);
+                                shakerSnap.DropOnSurface(objOnPlaceholder);
 
                                 return;
                             }
@@ -418,11 +418,11 @@ namespace PlayerManagement
 
                         if (_closestSurface.name == "ShakerObjectPlaceholder")//shaker only
                         {
-                            GameObject secondObjHeld = objHeldAsSnap.objHeld;
-                            if (closestSurfaceAsSnap.CanDropOnSurface(secondObjHeld))
+                            GameObject objOnPlaceholder = objHeldAsSnap.objHeld;
+                            if (closestSurfaceAsSnap.CanDropOnSurface(objOnPlaceholder))
                             {
                                 objHeldAsSnap.objHeld = null;
-                                closestSurfaceAsSnap.DropOnSurface(secondObjHeld);
+                                closestSurfaceAsSnap.DropOnSurface(objOnPlaceholder);
                                 return;
                             }
                         }
@@ -436,14 +436,14 @@ namespace PlayerManagement
                         {
                             if (surfaceSnap.objHeld)
                             {
-                                GameObject temp = surfaceSnap.objHeld;
-                                if (!objHeldAsSnap.CanDropOnSurface(temp))
+                                GameObject objOnClosestObj = surfaceSnap.objHeld;
+                                if (!objHeldAsSnap.CanDropOnSurface(objOnClosestObj))
                                 {
                                     return;
                                 }
                                 RemoveLinks();
                                 surfaceSnap.objHeld = null;
-                                objHeldAsSnap.DropOnSurface(temp);
+                                objHeldAsSnap.DropOnSurface(objOnClosestObj);
                                 return;
                             }
                         }
@@ -476,9 +476,9 @@ namespace PlayerManagement
                         // empty glass in the same way as full glasses on a carrier.
                         if (objHeld.layer == 10 || objHeld.layer == 14) return;
 
-                        GameObject temp = objHeld;
-                        if (temp.transform.childCount > 0 &&
-                            temp.transform.GetChild(0).TryGetComponent(out FoodObject fo))
+                        GameObject objToTrash = objHeld;
+                        if (objToTrash.transform.childCount > 0 &&
+                            objToTrash.transform.GetChild(0).TryGetComponent(out FoodObject fo))
                         {
                             FoodProperties fp = fo.foodProperties;
                             if (fp.name == "DirtyMoji" || fp.name == "DirtyCosmo" || fp.name == "DirtyCoca")
@@ -530,16 +530,15 @@ namespace PlayerManagement
                     {
                         // The sink only takes objects on layer 10.
                         if (objHeld.layer != 10) return;
-                        GameObject temp = objHeld;
+                        GameObject objHeldTemp = objHeld;
                         RemoveLinks();
-                        surface.DropOnSurface(temp);
+                        surface.DropOnSurface(objHeldTemp);
                         return;
                     }
 
                     if (surface.objHeld)//si l'objet le plus proche est une surface occupee
                     {
                         GameObject objOnSurface = surface.objHeld;
-                        //1
                         if (objOnSurface.transform.childCount > 0 && //si l'objet sur la surface est compose d'un snaphandler
                             objOnSurface.transform.GetChild(0).TryGetComponent(out SnapToSurface closestSnap))
                         {
@@ -555,27 +554,24 @@ namespace PlayerManagement
                             {
                                 if (!closestSnap.CanDropOnSurface(objHeld)) return;
 
-                                GameObject tempObjHeld = objHeld;
+                                GameObject objHeldTemp = objHeld;
                                 RemoveLinks();
-                                closestSnap.DropOnSurface(tempObjHeld);
+                                closestSnap.DropOnSurface(objHeldTemp);
                             }
                         }
 
-                        //2
                         if (!surface.CanDropOnSurface(objHeld)) return;
-                        GameObject temp1 = objHeld;
+                        GameObject objForOccupiedSurface = objHeld;
                         RemoveLinks();
-                        surface.DropOnSurface(temp1);
+                        surface.DropOnSurface(objForOccupiedSurface);
                         return;
                     }
-                    //3
                     if (!surface.CanDropOnSurface(objHeld)) return;
-                    GameObject temp2 = objHeld;
+                    GameObject objForFreeSurface = objHeld;
                     RemoveLinks();
-                    surface.DropOnSurface(temp2);
+                    surface.DropOnSurface(objForFreeSurface);
                     return;//laisser le return
                 }
-                //4
                 if (_isInServer)
                 {
                     objHeld.GetComponent<PhotonView>().RPC("RPC_RemoveParentOverNetwork", RpcTarget.All);
@@ -910,7 +906,7 @@ namespace PlayerManagement
         }
 
         [PunRPC]
-        private void RPC_SwapObjectInHands(int index, int masterId)
+        private void RPC_SwapObjectInHands(int index, int playerViewId)
         {
             // Only the master client spawns the replacement. It picks the newest child of this
             // player as the spawned object, so this relies on NetworkInstantiateSceneObjects
@@ -927,11 +923,11 @@ namespace PlayerManagement
 
             // The object is handed to whichever player's ViewID was sent, not necessarily this
             // one.
-            PhotonView.Find(masterId).GetComponent<PlayerController>().PickObject(spawnedGo);
+            PhotonView.Find(playerViewId).GetComponent<PlayerController>().PickObject(spawnedGo);
         }
 
         [PunRPC]
-        private void RPC_TrashGlass(int index, int masterId)
+        private void RPC_TrashGlass(int index, int playerViewId)
         {
             if (!PhotonNetwork.IsMasterClient) return;
             Vector3 posUnderGround = new Vector3(0f, -50f, 0f);
@@ -953,7 +949,7 @@ namespace PlayerManagement
 
             GameObject spawnedGo = transform.GetChild(transform.childCount - 1).gameObject;
 
-            PhotonView.Find(masterId).GetComponent<PlayerController>().PickObject(spawnedGo);
+            PhotonView.Find(playerViewId).GetComponent<PlayerController>().PickObject(spawnedGo);
         }
 
         #endregion
@@ -970,8 +966,8 @@ namespace PlayerManagement
             onBoost = true;
             // The PhotonView found here is this player's own, so the particles are spawned on
             // every client through that view.
-            if (TryGetComponent(out PhotonView cameraPhotonView))
-                cameraPhotonView.RPC("RPC_SpawnBoost", RpcTarget.All);
+            if (TryGetComponent(out PhotonView playerPhotonView))
+                playerPhotonView.RPC("RPC_SpawnBoost", RpcTarget.All);
             else
             {
                 GameObject go = Instantiate(boostParticules, _rigidbody.transform.position, Quaternion.identity);
@@ -983,8 +979,8 @@ namespace PlayerManagement
         {
             onBoost = false;
 
-            if (TryGetComponent(out PhotonView cameraPhotonView))
-                cameraPhotonView.RPC("RPC_DespawnBoost", RpcTarget.All);
+            if (TryGetComponent(out PhotonView playerPhotonView))
+                playerPhotonView.RPC("RPC_DespawnBoost", RpcTarget.All);
             else
             {
                 // Assumes the boost particles are always child 4, which depends on the prefab
