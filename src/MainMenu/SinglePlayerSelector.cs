@@ -56,11 +56,11 @@ namespace MainMenu
             languageText.text = "Language: " + LocalisationSystem.language;
         }
 
-        public void ChangeSelection(int i)
+        public void ChangeSelection(int step)
         {
-            // i is a step, normally -1 or +1. The arrow buttons are disabled at the first and last
+            // The step is normally -1 or +1. The arrow buttons are disabled at the first and last
             // level so the index stays in range.
-            _levelIndex             += i;
+            _levelIndex             += step;
             left.interactable       =  _levelIndex != 0;
             right.interactable      =  _levelIndex != levelIcons.Count - 1;
             levelIconDisplay.sprite =  levelIcons[_levelIndex];
